@@ -1,0 +1,9 @@
+namespace GlassHopper.Definitions;
+
+
+// Command to login
+public class LoginUserRequest
+{
+    public string Email = "";
+    public string Password = "";
+}

@@ -1,0 +1,10 @@
+namespace GlassHopper.Definitions
+{
+    public enum ExecutionStatus
+    {
+        IDLE,
+        RUNNING,
+        WAITING,
+        READY,
+    }
+}
