@@ -5,15 +5,7 @@ using Grasshopper;
 using Galreren;
 using GlassHopper.Helpers;
 using System;
-using GalrerenModel.Geometry;
-using Point = GalrerenGeometry.Point;
 using Rhino.Geometry;
-using GalrerenUtilities.Extensions;
-using GalrerenGlassModel.Enums;
-using GlassHopper.Messages;
-using GlassHopper.Entities;
-using ConcentratedLoad = GalrerenModel.Model.ConcentratedLoad;
-using GlassHopper.Components.Gui;
 
 namespace GlassHopper
 {
@@ -34,7 +26,7 @@ namespace GlassHopper
         };
 
         public static readonly string LocalHostUri = "http://localhost:3888";
-        public static readonly string AppsApiServerUri = "https://apps.vendor.example";
+        public static readonly string AppsApiServerUri = Environment.GetEnvironmentVariable("GLASSHOPPER_API_URI") ?? "https://apps.vendor.example";
         public static readonly string AppsApiServerPrefix = "appsgalreren";
         public static readonly string AppsApiPath = "api/";
 

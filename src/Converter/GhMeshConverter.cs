@@ -28,5 +28,26 @@ namespace GlassHopper.Converter
             result.RegenEdges();
             return result;
         }
+
+        public static Rhino.Geometry.Mesh ToGhMesh(Mesh mesh, double scale = 1.0)
+        {
+            var result = new Rhino.Geometry.Mesh();
+            if (mesh is null)
+                return result;
+
+            foreach (var v in mesh.Vertices)
+                result.Vertices.Add(v.Position.X * scale, v.Position.Y * scale, v.Position.Z * scale);
+
+            foreach (var f in mesh.Faces)
+            {
+                if (f.Nodes.Length == 3)
+                    result.Faces.AddFace(f.Nodes[0], f.Nodes[1], f.Nodes[2]);
+                else
+                    result.Faces.AddFace(f.Nodes[0], f.Nodes[1], f.Nodes[2], f.Nodes[3]);
+            }
+
+            result.RebuildNormals();
+            return result;
+        }
     }
 }

@@ -10,7 +10,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using GlassHopper.Converter;
-using static GlassHopper.Definitions.AuthComponentBase;
+using static GlassHopper.Components.AuthComponentBase;
 using GlassHopper.Helpers;
 
 namespace GlassHopper.Components

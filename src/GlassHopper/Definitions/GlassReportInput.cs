@@ -1,4 +1,5 @@
 using Galreren.Geometry.Meshes;
+using GlassHopper.Definitions.Apps;
 using Newtonsoft.Json;
 
 namespace GlassHopper.Definitions;

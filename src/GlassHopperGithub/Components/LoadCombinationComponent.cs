@@ -9,7 +9,6 @@ using Rhino.DocObjects.Custom;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static GlassHopper.Tools;
 
 namespace GlassHopper.Components
 {

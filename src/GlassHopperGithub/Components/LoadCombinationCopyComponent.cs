@@ -9,7 +9,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using static GlassHopper.Tools;
 
 namespace GlassHopper.Components
 {

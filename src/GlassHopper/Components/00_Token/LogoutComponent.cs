@@ -11,12 +11,9 @@ using Grasshopper.Kernel.Attributes;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
-using Galreren.Model.Projects;
-using Galreren.Model.Enums;
 using Microsoft.Identity.Client;
 using Microsoft.Identity.Client.Extensions.Msal;
 using GlassHopper.Resources;
-using Galreren.Model.Requests;
 using Microsoft.IdentityModel.JsonWebTokens;
 using GlassHopper.Helpers;
 using Settings = GlassHopper.Properties.Settings;
@@ -30,7 +27,7 @@ namespace GlassHopper.Components
         protected bool _run;
         private static GH_Document _lockedDocument;
 
-        public LogoutComponent() : base("Logout", "L", "Perform logout action", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)Components.TOKEN])
+        public LogoutComponent() : base("Logout", "L", "Perform logout action", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STARTUP])
         {
             Attributes.Bounds = new System.Drawing.RectangleF(Attributes.Bounds.X, Attributes.Bounds.Y, 200F, Attributes.Bounds.Height);
         }

@@ -10,7 +10,6 @@ using Galreren.Model;
 using Galreren.Model.Combinations;
 using Galreren.Model.LoadCases;
 using Galreren.Model.Loads;
-using Galreren.Model.Interfaces.Loads;
 using System.Linq;
 using GH_IO.Serialization;
 using Galreren.Model.Sections.Glass;

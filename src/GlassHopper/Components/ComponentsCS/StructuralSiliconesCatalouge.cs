@@ -6,7 +6,6 @@ using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
-using GlassHopper.Forms;
 using GlassHopper.Helpers;
 using GlassHopper.Resources;
 using Galreren.Model.Materials;

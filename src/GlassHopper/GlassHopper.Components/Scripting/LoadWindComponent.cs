@@ -10,7 +10,6 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using GlassHopper.Views;
 using Grasshopper.Kernel.Parameters;
 using Galreren.Utilities.Units;
 

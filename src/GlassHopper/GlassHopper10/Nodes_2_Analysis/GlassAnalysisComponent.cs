@@ -1,13 +1,11 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
-using GlassHopper.Components.Utils;
 using GlassHopper.Converter;
 using GlassHopper.Definitions;
 using GlassHopper.Definitions.Apps;
 using GlassHopper.Resources;
 using GlassHopper.Extensions;
 using Galreren.Geometry;
-using Galreren.Geometry.Collections;
 using Galreren.Geometry.Meshes;
 using Galreren.Model;
 using Galreren.Model.Combinations;
@@ -19,7 +17,6 @@ using Galreren.Model.Materials;
 using Galreren.Model.Restrains;
 using Galreren.Model.Sections.Glass;
 using Galreren.Model.Standards;
-using Galreren.Model.StrengthTheories;
 using Galreren.Utilities.Units;
 using Newtonsoft.Json;
 using Rhino.Geometry;
@@ -257,7 +254,7 @@ namespace GlassHopper.Components
 
                     List<GH_Restraint> ghRestraintList = new();
 
-                    Mesh rhMesh = new Mesh();
+                    Rhino.Geometry.Mesh rhMesh = new Rhino.Geometry.Mesh();
 
                     //Data input verification
 
@@ -437,9 +434,9 @@ namespace GlassHopper.Components
                         //reorient the loadCurve
                         var fitLoadCrvCenter = fitLoadCurve.GetBoundingBox(true).Center;
                         double crvPar;
-                        Vector3d loadNormal = rhMesh.NormalAt(rhMesh.ClosestMeshPoint(fitLoadCrvCenter, double.MaxValue));
+                        Rhino.Geometry.Vector3d loadNormal = rhMesh.NormalAt(rhMesh.ClosestMeshPoint(fitLoadCrvCenter, double.MaxValue));
                         fitLoadCurve.NormalizedLengthParameter(0.25, out crvPar);
-                        if (Vector3d.CrossProduct((fitLoadCurve.PointAtStart - fitLoadCrvCenter), (fitLoadCurve.PointAt(crvPar) - fitLoadCrvCenter)) * loadNormal < 0)
+                        if (Rhino.Geometry.Vector3d.CrossProduct((fitLoadCurve.PointAtStart - fitLoadCrvCenter), (fitLoadCurve.PointAt(crvPar) - fitLoadCrvCenter)) * loadNormal < 0)
                         {
                             fitLoadCurve.Reverse();
                         }

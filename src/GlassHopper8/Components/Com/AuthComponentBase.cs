@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
-using GlassHopper.Api;
 using GlassHopper.Components;
 using GlassHopper.Resources;
 using GlassHopper.Definitions.Apps.Users;
