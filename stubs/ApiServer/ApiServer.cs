@@ -103,8 +103,8 @@ public class ApiServer
             if (!_tokens.TryGetValue(token, out user))
                 return Error(401, "Unauthorized", "Sign in first: a bearer token issued by api/auth/login or the desktop app is required.");
 
-        if (Matches(route, "GET api/users/*/organizations", out var ids)) return Organizations(user, ids[0]);
-        if (Matches(route, "GET api/organization/*/plan-limits", out ids))
+        if (route == "GET api/users/me/organizations") return Organizations(user);
+        if (Matches(route, "GET api/organization/*/plan-limits", out var ids))
             lock (_gate) return Organization(ids[0]) == null ? NotFound("Organization", ids[0]) : Json(200, _planLimits);
         if (Matches(route, "PUT api/test/plan-limits", out _)) // tests only: sets the plan that plan-limits answers
             lock (_gate) return Json(200, _planLimits = JsonConvert.DeserializeObject<PlanLimitsDto>(Body(request)) ?? _data.FreePlanLimits);
@@ -152,9 +152,8 @@ public class ApiServer
         return token;
     }
 
-    Reply Organizations(Guid caller, Guid userId)
+    Reply Organizations(Guid userId)
     {
-        if (userId != caller) return Error(403, "Forbidden", "Users can list only their own organizations.");
         return Json(200, _data.Users.First(u => u.Id == userId).Organizations.Select(m => new UserOrganizationDto
         {
             Organization = new OrganizationDto { Id = m.OrganizationId, CompanyName = Organization(m.OrganizationId)?.Name },

@@ -51,6 +51,9 @@ public class Brep : GeometryBase
         double bd = double.MaxValue;
         for (int i = 0; i < F.Count; i++)
         {
+            var box = F[i].Box;
+            var inBox = new Point3d(Clamp(testPoint.X, box.Min.X, box.Max.X), Clamp(testPoint.Y, box.Min.Y, box.Max.Y), Clamp(testPoint.Z, box.Min.Z, box.Max.Z));
+            if (inBox.DistanceTo(testPoint) >= bd) continue;
             Point3d q = F[i].Closest(testPoint, out Point3d uv);
             double d = q.DistanceTo(testPoint);
             if (d >= bd) continue;
@@ -64,6 +67,8 @@ public class Brep : GeometryBase
         }
         return true;
     }
+
+    private static double Clamp(double v, double min, double max) => Math.Max(min, Math.Min(max, v));
 
     public Brep[] Split(Brep cutter, double intersectionTolerance) => Split(new[] { cutter }, intersectionTolerance);
     public Brep[] Split(IEnumerable<Brep> cutters, double intersectionTolerance) => SplitBy(cutters, intersectionTolerance);
@@ -151,7 +156,7 @@ public class Brep : GeometryBase
     internal Mesh QuadGrid(QuadRemeshParameters p)
     {
         if (F.Count == 0) return null;
-        var face = F.OrderByDescending(f => Math.Abs(Area2(To2(f.Plane, f.Outer)))).First();
+        var face = F.OrderByDescending(f => Newell(f.Outer).Length).First();
         var loop = new List<Point3d>(face.Outer);
         while (loop.Count < 4)
         {
@@ -398,8 +403,10 @@ public class Brep : GeometryBase
             }
         }
 
-        /// <summary>The plane, the loops in its frame (outer first) and their boxes, cached until the face changes.</summary>
-        private (Plane Plane, List<List<Point3d>> Loops, BoundingBox[] Boxes) Flat
+        public BoundingBox Box => Flat.Box;
+
+        /// <summary>The plane, the loops in its frame (outer first), their boxes and the 3D box, cached until the face changes.</summary>
+        private (Plane Plane, List<List<Point3d>> Loops, BoundingBox[] Boxes, BoundingBox Box) Flat
         {
             get
             {
@@ -407,40 +414,43 @@ public class Brep : GeometryBase
                 {
                     var pl = Plane;
                     var loops = Loops.Select(l => To2(pl, l)).ToList();
-                    flat = (pl, loops, loops.Select(l => new BoundingBox(l)).ToArray());
+                    flat = (pl, loops, loops.Select(l => new BoundingBox(l)).ToArray(), new BoundingBox(Outer));
                 }
                 return flat;
             }
         }
 
-        private (Plane Plane, List<List<Point3d>> Loops, BoundingBox[] Boxes) flat;
+        private (Plane Plane, List<List<Point3d>> Loops, BoundingBox[] Boxes, BoundingBox Box) flat;
+
+        /// <summary>Whether q (plane frame) is inside loop k.</summary>
+        private bool In(int k, Point3d q) => Flat.Boxes[k].Contains(q) && Inside(Flat.Loops[k], q);
 
         /// <summary>Whether the projection of p on the plane lies in the region.</summary>
         public bool Contains(Point3d p)
         {
-            var (pl, loops, boxes) = Flat;
-            var q = To2(pl, p);
-            bool In(int k) => boxes[k].Contains(q) && Inside(loops[k], q);
-            return In(0) && !Enumerable.Range(1, loops.Count - 1).Any(In);
+            var q = To2(Flat.Plane, p);
+            return In(0, q) && !Enumerable.Range(1, Inner.Count).Any(k => In(k, q));
         }
 
         /// <summary>Closest point of the region (its plane coordinates in uv).</summary>
         public Point3d Closest(Point3d p, out Point3d uv)
         {
-            var (pl, loops, _) = Flat;
-            uv = To2(pl, p);
-            if (Contains(p)) return pl.PointAt(uv.X, uv.Y);
-            Point3d best = uv;
+            var (pl, loops, _, _) = Flat;
+            var x = uv = To2(pl, p);
+            if (Contains(p)) return pl.PointAt(x.X, x.Y);
+            Point3d best = x;
             double bd = double.MaxValue;
-            for (int k = 0; k < loops.Count; k++)
-                for (int i = 0; i < loops[k].Count; i++)
-                {
-                    Point3d e = new Line(loops[k][i], loops[k][(i + 1) % loops[k].Count]).ClosestPoint(uv, true);
-                    // a boundary point lies on the outer loop outside the holes, or on a hole inside the outer loop
-                    bool onBoundary = (k == 0 || Inside(loops[0], e)) && !loops.Where((l, j) => j > 0 && j != k).Any(l => Inside(l, e));
-                    double d = e.DistanceTo(uv) + (onBoundary ? 0 : 1e100);
-                    if (d < bd) { bd = d; best = e; }
-                }
+            for (int pass = 0; pass < 2 && bd == double.MaxValue; pass++)
+                for (int k = 0; k < loops.Count; k++)
+                    for (int i = 0; i < loops[k].Count; i++)
+                    {
+                        Point3d e = new Line(loops[k][i], loops[k][(i + 1) % loops[k].Count]).ClosestPoint(x, true);
+                        double d = e.DistanceTo(x);
+                        // a boundary point lies on the outer loop outside the holes, or on a hole inside the outer loop
+                        if (d >= bd || pass == 0 && !((k == 0 || In(0, e)) && !Enumerable.Range(1, Inner.Count).Any(j => j != k && In(j, e)))) continue;
+                        bd = d;
+                        best = e;
+                    }
             uv = best;
             return pl.PointAt(best.X, best.Y);
         }

@@ -26,13 +26,6 @@ public class MeshVertexList : IEnumerable<Point3f>
         return m.V.Count - 1;
     }
 
-    public void AddVertices(IEnumerable<Point3d> vertices)
-    {
-        foreach (var v in vertices) Add(v);
-    }
-
-    public bool SetVertex(int index, double x, double y, double z) => SetVertex(index, new Point3d(x, y, z));
-
     public bool SetVertex(int index, Point3d vertex)
     {
         if (index < 0 || index >= Count) return false;
@@ -80,8 +73,6 @@ public class MeshVertexNormalList : IEnumerable<Vector3f>
         m.RebuildNormals();
         return true;
     }
-
-    public void Clear() => m.N.Clear();
 
     public IEnumerator<Vector3f> GetEnumerator() => m.N.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

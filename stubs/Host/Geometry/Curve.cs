@@ -232,7 +232,6 @@ public class PolylineCurve : Curve
 
     public int PointCount => points.Count;
     public Point3d Point(int index) => points[index];
-    public Polyline ToPolyline() => new(points);
 
     public override Interval Domain
     {
@@ -277,9 +276,6 @@ public class PolyCurve : Curve
 
     public int SegmentCount => segments.Count;
     public Curve SegmentCurve(int index) => segments[index];
-    public Curve[] Explode() => segments.Select(s => s.DuplicateCurve()).ToArray();
-
-    public bool Append(Line line) => Append(new LineCurve(line));
 
     /// <summary>Appends a copy (the segments of a PolyCurve one by one).</summary>
     public bool Append(Curve curve)

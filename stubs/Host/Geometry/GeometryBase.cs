@@ -19,7 +19,6 @@ public abstract class GeometryBase
     }
 
     public bool Translate(Vector3d translationVector) => Transform(Geometry.Transform.Translation(translationVector));
-    public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
     public BoundingBox GetBoundingBox(bool accurate) => new(BoxPoints);
     public BoundingBox GetBoundingBox(Transform xform) => new(BoxPoints.Select(xform.Apply));
 }

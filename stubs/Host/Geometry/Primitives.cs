@@ -7,7 +7,6 @@ public struct Plane
     public Vector3d XAxis { get; set; }
     public Vector3d YAxis { get; set; }
     public Vector3d ZAxis { get; set; }
-    public Vector3d Normal => ZAxis;
 
     /// <summary>Plane through origin with the given normal; the x axis is perpendicular to it.</summary>
     public Plane(Point3d origin, Vector3d normal)
@@ -28,7 +27,6 @@ public struct Plane
 
     public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
 
-    public static Plane WorldXY => new(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
     public bool IsValid => Origin.IsValid && ZAxis.IsValid && Math.Abs(ZAxis.Length - 1) < 1e-9;
 
     public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
@@ -54,7 +52,6 @@ public struct Line
 
     public double Length => From.DistanceTo(To);
     public Vector3d Direction => To - From;
-    public bool IsValid => From.IsValid && To.IsValid && From != To;
     public Point3d PointAt(double t) => From + Direction * t;
 
     public double ClosestParameter(Point3d testPoint)
@@ -69,8 +66,6 @@ public struct Line
         double t = ClosestParameter(testPoint);
         return PointAt(limitToFiniteSegment ? Math.Max(0, Math.Min(1, t)) : t);
     }
-
-    public override string ToString() => $"{From},{To}";
 }
 
 /// <summary>Ordered list of points joined by straight segments.</summary>
@@ -80,8 +75,6 @@ public class Polyline : List<Point3d>
     public Polyline(IEnumerable<Point3d> points) : base(points) { }
 
     public int SegmentCount => Math.Max(0, Count - 1);
-    public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= 1e-12;
-    public double Length => Enumerable.Range(0, SegmentCount).Sum(i => this[i].DistanceTo(this[i + 1]));
     public Line SegmentAt(int index) => new(this[index], this[index + 1]);
 
     public Point3d ClosestPoint(Point3d testPoint)
@@ -97,8 +90,6 @@ public class Polyline : List<Point3d>
         }
         return best;
     }
-
-    public PolylineCurve ToPolylineCurve() => new(this);
 }
 
 public struct BoundingBox
@@ -143,15 +134,6 @@ public struct BoundingBox
             new(a.X, a.Y, b.Z), new(b.X, a.Y, b.Z), b, new(a.X, b.Y, b.Z)
         };
     }
-
-    public bool Transform(Transform xform)
-    {
-        if (!IsValid) return false;
-        this = new BoundingBox(GetCorners().Select(xform.Apply));
-        return true;
-    }
-
-    public override string ToString() => $"{Min} - {Max}";
 }
 
 /// <summary>4x4 affine transformation (row-major, applied to column vectors); immutable.</summary>
@@ -166,12 +148,6 @@ public struct Transform
     public static Transform Identity => new(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
     public static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
     public static Transform Translation(double dx, double dy, double dz) => new(new double[] { 1, 0, 0, dx, 0, 1, 0, dy, 0, 0, 1, dz, 0, 0, 0, 1 });
-
-    public static Transform Scale(Point3d anchor, double scaleFactor)
-    {
-        double s = scaleFactor, k = 1 - s;
-        return new(new double[] { s, 0, 0, k * anchor.X, 0, s, 0, k * anchor.Y, 0, 0, s, k * anchor.Z, 0, 0, 0, 1 });
-    }
 
     /// <summary>Right-hand rotation by angle (radians) about axis through center (Rodrigues).</summary>
     public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)

@@ -72,7 +72,6 @@ public struct Vector3d : IEquatable<Vector3d>
 
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
     public bool IsValid => Point3d.Ok(X) && Point3d.Ok(Y) && Point3d.Ok(Z);
-    public bool IsZero => X == 0 && Y == 0 && Z == 0;
 
     /// <summary>Scales to length 1; false (and unchanged) for a zero or invalid vector.</summary>
     public bool Unitize()
@@ -121,8 +120,6 @@ public struct Vector3f
     public float Z { get; set; }
 
     public Vector3f(float x, float y, float z) { X = x; Y = y; Z = z; }
-
-    public override string ToString() => FormattableString.Invariant($"{X},{Y},{Z}");
 }
 
 public struct Interval
