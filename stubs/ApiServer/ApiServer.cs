@@ -19,7 +19,7 @@ public class ApiServer
 
     readonly HttpListener _listener = new();
     readonly int _desktopPort;
-    readonly StubData _data = StubData.Load(Path.Combine(Path.GetDirectoryName(typeof(ApiServer).Assembly.Location), "data.json"));
+    readonly StubData _data = StubData.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ApiServer).Assembly.CodeBase).LocalPath), "data.json"));
     readonly object _gate = new();
     readonly Dictionary<string, Guid> _tokens = new(); // bearer token -> user id
     readonly Dictionary<Guid, CreateJobRequest> _jobs = new();
