@@ -25,7 +25,7 @@ public class ReferenceTemperatures
 
     public override string ToString()
     {
-        var units = UnitsComponent.GetCurrentSystem() == default ? "°C" : "°F";
+        var units = "°C"; // the values are converted to °C on input
         return $"Reference temperatures\nWinter: {WinterTemperature} {units}\nSummer: {SummerTemperature} {units}\nNo season: {NoSeasonTemperature} {units}";
     }
 }

@@ -47,13 +47,13 @@ namespace GlassHopper.Components
             if (!DA.GetData(0, ref code)) { return; }
             if(!DA.GetData(1, ref _wrapper)) { return; }
             GlassMaterial material = _wrapper.Value as GlassMaterial;
-            if(material == null) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid Glass material");
+            if(material == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid Glass material"); return; }
             if (!DA.GetData(2, ref _wrapper)) { return; }
             InterlayerMaterial interLayerMaterial = _wrapper.Value as InterlayerMaterial;
-            if(interLayerMaterial == null) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid interlayer material");
+            if(interLayerMaterial == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid interlayer material"); return; }
             if(!DA.GetData(3, ref _wrapper)) { return; }
             AirMaterial airMaterial = _wrapper.Value as AirMaterial;
-            if(airMaterial == null) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid Air material");
+            if(airMaterial == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid Air material"); return; }
             if (DA.GetData(4, ref _interLayerThickness))
             {
                 // get the value and convert it to mm!
@@ -85,7 +85,7 @@ namespace GlassHopper.Components
                             return;
                         }
 
-                        layers.Add(new MonolithicGlass("", _t, material));
+                        layers.Add(new MonolithicGlass("", UnitsComponent.ConvertFromUI(_t, UnitsComponent.UnitsKinds.Lenght, UnitsComponent.GetCurrentSystem()), material));
                     }
                     else
                     {
@@ -104,7 +104,7 @@ namespace GlassHopper.Components
                                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid thichness value for glass: " + _gs);
                                 return;
                             }
-                            layers.Add(new MonolithicGlass("", _t, material));
+                            layers.Add(new MonolithicGlass("", UnitsComponent.ConvertFromUI(_t, UnitsComponent.UnitsKinds.Lenght, UnitsComponent.GetCurrentSystem()), material));
                             if(j < _glassesSplit[0].Length - 1)
                                 layers.Add(new Interlayer("", _interLayerThickness * _count, interLayerMaterial));
 
@@ -120,7 +120,7 @@ namespace GlassHopper.Components
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid thichness value for gas: " + _word);
                         return;
                     }
-                    layers.Add(new AirChamber("", _gapThickness, airMaterial));
+                    layers.Add(new AirChamber("", UnitsComponent.ConvertFromUI(_gapThickness, UnitsComponent.UnitsKinds.Lenght, UnitsComponent.GetCurrentSystem()), airMaterial));
                 }
             }
             var sa = new GlassPlateProperty("", layers);

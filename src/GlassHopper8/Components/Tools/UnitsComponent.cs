@@ -178,12 +178,12 @@ namespace GlassHopper.Components
                 case UnitsKinds.Stress:
                     if (system == UnitsSystems.Metric) return value;
                     else if (system == UnitsSystems.Imperial) return UnitsConvert.Convert(value,
-                        UnitsConvert.PressureUnits.ksi, UnitsConvert.PressureUnits.MPa, 1);
+                        UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, 1);
                     break;
                 case UnitsKinds.Stiffness:
                     if (system == UnitsSystems.Metric) return value;
                     else if (system == UnitsSystems.Imperial) return UnitsConvert.Convert(value,
-                        UnitsConvert.PressureUnits.ksi, UnitsConvert.PressureUnits.MPa, 1);
+                        UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, 1);
                     break;
                 case UnitsKinds.Temperature:
                     if (system == UnitsSystems.Metric) return value;
@@ -214,7 +214,7 @@ namespace GlassHopper.Components
                     break;
                 case UnitsKinds.ThermalExpansion:
                     if (system == UnitsSystems.Metric) return value;
-                    else if (system == UnitsSystems.Imperial) return value / 1.8;
+                    else if (system == UnitsSystems.Imperial) return value * 1.8;
                     break;
                 default:
                     break;

@@ -37,10 +37,10 @@ namespace GlassHopper.Components
             double duration = 0;
 
             if (DA.GetData(0, ref tWin))
-                tWin = UnitsComponent.ConvertFromUI(tWin, UnitsComponent.UnitsKinds.Temperature, UnitsComponent.GetCurrentSystem());
+                tWin = UnitsComponent.ConvertFromUI(tWin, UnitsComponent.UnitsKinds.Temperature, UnitsComponent.GetCurrentSystem()) - UnitsComponent.ConvertFromUI(0, UnitsComponent.UnitsKinds.Temperature, UnitsComponent.GetCurrentSystem());
 
             if (DA.GetData(1, ref tSum))
-                tSum = UnitsComponent.ConvertFromUI(tSum, UnitsComponent.UnitsKinds.Temperature, UnitsComponent.GetCurrentSystem());
+                tSum = UnitsComponent.ConvertFromUI(tSum, UnitsComponent.UnitsKinds.Temperature, UnitsComponent.GetCurrentSystem()) - UnitsComponent.ConvertFromUI(0, UnitsComponent.UnitsKinds.Temperature, UnitsComponent.GetCurrentSystem());
 
             if (!DA.GetData(2, ref duration)) return;
             if (duration > ConstValues.DurationLimit50Years)
