@@ -131,6 +131,7 @@ namespace GlassHopper.Components
             if (!DA.GetData(0, ref srf))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Missing surface.");
+                return;
             }
             DA.GetData(1, ref faceLength);
 

@@ -59,13 +59,13 @@ namespace GlassHopper.Components
             DA.GetData(6, ref orientY);
 
             if (!DA.GetData(7, ref tolerance))
-                tolerance = UnitsConvert.Convert(tolerance, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.m, 1);
+                tolerance = UnitsConvert.Convert(tolerance, UnitsConvert.LengthUnits.m, UnitsComponent.CurrentDocumentLength(), 1);
 
             if (UnitsComponent.GetCurrentSystem() == UnitsComponent.UnitsSystems.Imperial)
             {
-                springX = springX <= 0 ? springX : UnitsConvert.Convert(springX, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.Pa, 1);
-                springY = springY <= 0 ? springY : UnitsConvert.Convert(springY, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.Pa, 1);
-                springZ = springZ <= 0 ? springZ : UnitsConvert.Convert(springZ, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.Pa, 1);
+                springX = springX <= 0 ? springX : UnitsConvert.Convert(springX, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, 1);
+                springY = springY <= 0 ? springY : UnitsConvert.Convert(springY, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, 1);
+                springZ = springZ <= 0 ? springZ : UnitsConvert.Convert(springZ, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, 1);
             }
 
             List<GH_Restraint> restraints = new List<GH_Restraint>();
