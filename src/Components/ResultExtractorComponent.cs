@@ -67,7 +67,7 @@ namespace GlassHopper.Components
                 return;
             }
 
-            if (glassResults.ResultStresses == null || glassResults.ResultDisplacements == null || comb > glassResults.ResultStresses.Count || comb > glassResults.ResultDisplacements.Count)
+            if (glassResults.ResultStresses == null || glassResults.ResultDisplacements == null || comb >= glassResults.ResultStresses.Count || comb >= glassResults.ResultDisplacements.Count)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Combination index is greater than combinations in results");
                 return;

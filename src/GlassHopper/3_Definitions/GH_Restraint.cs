@@ -106,13 +106,10 @@ public class GH_Restraint : GH_GeometricGoo<GeometryRestrain>, IGH_PreviewData
     {
         var geometry = new Rhino.Geometry.Point(VectorConverter.MmToRhino(Value.CoordinateSystem.Origin));
         xmorph.Morph(geometry);
-        var restrain = new GH_Restraint
-        {
-            Value =
-            {
-                CoordinateSystem = Value.CoordinateSystem
-            }
-        };
+        var restrain = (GH_Restraint)DuplicateGeometry();
+        restrain.Value.CoordinateSystem.Origin = VectorConverter.RhinoToMm(geometry.Location);
+        if (restrain.Value is NodeRestrain node)
+            node.Point.Position = VectorConverter.RhinoToMm(xmorph.MorphPoint(VectorConverter.MmToRhino(node.Point.Position)));
         return restrain;
     }
 
@@ -138,6 +135,12 @@ public class GH_Restraint : GH_GeometricGoo<GeometryRestrain>, IGH_PreviewData
         rT.Value.CoordinateSystem.V1 = VectorConverter.RhinoToMm(v1);
         rT.Value.CoordinateSystem.V2 = VectorConverter.RhinoToMm(v2);
         rT.Value.CoordinateSystem.V3 = VectorConverter.RhinoToMm(v3);
+        if (rT.Value is NodeRestrain node)
+        {
+            var position = VectorConverter.MmToRhino(node.Point.Position);
+            position.Transform(xform);
+            node.Point.Position = VectorConverter.RhinoToMm(position);
+        }
         return rT;
     }
 

@@ -465,11 +465,12 @@ namespace GlassHopper.Components
                     }
                     foreach (var ghObj in ghObjectList)
                     {
-                        GlassCombination? clonedCombination = (GlassCombination?)ghObj.Value;
+                        GlassCombination? clonedCombination = (GlassCombination?)((GlassCombination?)ghObj.Value)?.Clone();
                         if (clonedCombination == null)
                         {
                             continue;
                         }
+                        clonedCombination.Guid = ((GlassCombination)ghObj.Value).Guid;
 
                         var combinationLoadCasesCoefficient = new Dictionary<string, double>();
                         foreach (var lcc in clonedCombination.Coefficients)
