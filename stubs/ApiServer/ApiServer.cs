@@ -20,8 +20,8 @@ public class ApiServer
     readonly HttpListener _listener = new();
     readonly int _desktopPort;
     readonly StubData _data = StubData.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ApiServer).Assembly.CodeBase).LocalPath), "data.json"));
-    readonly object _gate = new();
-    readonly Dictionary<string, Guid> _tokens = new(); // bearer token -> user id
+    static readonly object _gate = new();
+    static readonly Dictionary<string, Guid> _tokens = new(); // bearer token -> user id (shared: the desktop app and the web API accept the same tokens)
     readonly Dictionary<Guid, CreateJobRequest> _jobs = new();
     readonly Dictionary<Guid, (GlassAnalysisInput Input, GlassAnalysisOutput Output)> _analyses = new(); // by job id
     readonly string _desktopToken;

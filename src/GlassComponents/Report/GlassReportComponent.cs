@@ -75,7 +75,7 @@ namespace GlassHopper.Components
 
                         string gdlFilePath = OnPingDocument()?.FilePath ?? string.Empty;
 
-                        if (!string.IsNullOrWhiteSpace(folderPath))
+                        if (!string.IsNullOrWhiteSpace(folderPath) && !Directory.Exists(folderPath))
                         {
                             // Se includi anche il file
                             folderPath = Path.GetDirectoryName(folderPath);
@@ -156,9 +156,9 @@ namespace GlassHopper.Components
 
                     base64Content = [];
 
+                    _status = ExecutionStatus.WAITING;
                     SendGetReport();
                     Message = "Getting Glass Report";
-                    _status = ExecutionStatus.WAITING;
                     ExpireSolution(true);
                 }
             }

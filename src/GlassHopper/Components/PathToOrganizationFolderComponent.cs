@@ -120,7 +120,9 @@ namespace GlassHopper.Components
                 if (!response.IsSuccessStatusCode)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Error: {response.StatusCode}");
-                    return true;
+                    bool hadFolder = _folder != null;
+                    _folder = null;
+                    return hadFolder;
                 }
 
                 if (string.IsNullOrWhiteSpace(_inputPath))
