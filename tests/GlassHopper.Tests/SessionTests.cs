@@ -300,7 +300,7 @@ namespace GlassHopper.Tests
             try
             {
                 var first = job.Out<GlassJobReference>(0).JobId;
-                var created = Job(first, j => true);
+                var created = Job(first, j => j["folderId"]?.Type == JTokenType.String);
                 Assert.Equal(("Pane A", "6/0.76/6", TowerA, StudioVetro), ((string)created["name"], (string)created["description"], (Guid)created["folderId"], (Guid)created["organizationId"]));
 
                 job.Set(0, "Pane B");

@@ -37,6 +37,7 @@ namespace GlassHopper.Components
         private bool _jobAlreadyPresent;
         private AuthComponentBase.OnAuthCallback _makeGlassJobCallback;
         private bool isRunning = false;
+        private bool runAgain = false;
         #endregion
 
         #region Constructor
@@ -210,9 +211,19 @@ namespace GlassHopper.Components
                         {
                             return;
                         }
-                        finally { isRunning = false; }
+                        finally
+                        {
+                            isRunning = false;
+                            if (runAgain)
+                            {
+                                runAgain = false;
+                                _makeGlassJobCallback();
+                            }
+                        }
                     });
                 }
+                else
+                    runAgain = true;
             };
 
             AuthComponentBase.RegisterCallback(_makeGlassJobCallback);

@@ -28,6 +28,7 @@ namespace GlassHopper.Components
         private const string OrganizationKey = "OrganizationId";
 
         private static readonly List<OnAuthCallback> _callbacks = new List<OnAuthCallback>();
+        private static readonly object _signInLock = new object();
         private static AuthMethods _authMethod = AuthMethods.NONE;
         private static bool _galrerenSignedOut;
         private static string _accessToken;
@@ -86,7 +87,12 @@ namespace GlassHopper.Components
 
         private static void SignIn(string email, string password)
         {
-            ClearAuthAccount();
+            lock (_signInLock)
+                SignInLocked(email, password);
+        }
+
+        private static void SignInLocked(string email, string password)
+        {
             if (string.IsNullOrEmpty(email))
             {
                 Protection.InitGalrerenAuth("GlassHopper");
@@ -99,7 +105,10 @@ namespace GlassHopper.Components
                 var response = HttpClientFactory.PostAsync(GlassHopperLoader.AppsApiServerUri, $"{GlassHopperLoader.AppsApiPath}auth/login", body, false, true).GetAwaiter().GetResult();
                 var login = JsonConvert.DeserializeObject<LoginResponseDto>(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
                 if (login == null || !login.IsSuccess)
+                {
+                    ClearAuthAccount();
                     throw new Exception(login?.ErrorMessage ?? $"Login failed, error {(int)response.StatusCode}.");
+                }
                 _accessToken = login.AccessToken;
                 _authMethod = AuthMethods.ACCOUNT;
                 SecureStorage.Set(AccessTokenKey, login.AccessToken);
@@ -190,9 +199,16 @@ namespace GlassHopper.Components
         public static bool IsAuthenticated() => !string.IsNullOrEmpty(GetAccessToken());
 
         /// <summary>
-        /// Signs in silently with the desktop app's token or the session kept from an earlier sign-in.
+        /// Signs in silently with the desktop app's token or the session kept from an earlier sign-in;
+        /// waits for a sign-in that another thread is completing.
         /// </summary>
         public static bool TryAuthenticate()
+        {
+            lock (_signInLock)
+                return TryAuthenticateLocked();
+        }
+
+        private static bool TryAuthenticateLocked()
         {
             if (IsAuthenticated())
                 return true;
