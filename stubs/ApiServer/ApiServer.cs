@@ -24,14 +24,13 @@ public class ApiServer
     static readonly Dictionary<string, Guid> _tokens = new(); // bearer token -> user id (shared: the desktop app and the web API accept the same tokens)
     readonly Dictionary<Guid, CreateJobRequest> _jobs = new();
     readonly Dictionary<Guid, (GlassAnalysisInput Input, GlassAnalysisOutput Output)> _analyses = new(); // by job id
-    readonly string _desktopToken;
+    string _desktopToken = ""; // nobody is signed in to the desktop app
     PlanLimitsDto _planLimits;
 
     ApiServer(int apiPort, int desktopPort)
     {
         _desktopPort = desktopPort;
         _planLimits = _data.FreePlanLimits;
-        _desktopToken = Issue(_data.Users[0].Id);
         foreach (var port in desktopPort == 0 ? new[] { apiPort } : new[] { apiPort, desktopPort })
         {
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
@@ -45,6 +44,9 @@ public class ApiServer
     public static ApiServer Start(int apiPort, int desktopPort) => new(apiPort, desktopPort);
 
     public void Stop() => _listener.Close();
+
+    /// <summary>Tests only: signs the first user in to the desktop app, whose /api-token then answers that user's token.</summary>
+    public string SignInDesktopApp() => _desktopToken = Issue(_data.Users[0].Id);
 
     /// <summary>Args: api port (5088), desktop app port (3888; 0 = none). Runs until Enter or until killed.</summary>
     public static void Main(string[] args)

@@ -59,6 +59,19 @@ namespace GlassHopper.Tests
             var saved = Save(m.Analysis).GetString("PlansLimits");
             Assert.Contains("\"MaxCombinationPerAnalysis\":6", saved);
             Assert.Equal(saved, Save(Open<GlassAnalysisComponentV2>(Save(m.Analysis))).GetString("PlansLimits"));
+
+            // Reopened in a new session with the sign-in kept and the plan lowered since: the plan of the silent sign-in applies.
+            AnalysisTests.SetPlan("{\"MaxCombinationPerAnalysis\":1}");
+            AuthComponentBase.ClearAuthAccount();
+            try
+            {
+                var b = Reopen((GlassAnalysisComponentV2)m.Analysis);
+                m.Doc.NewSolution(true); // as opening solves the whole document
+                m.Doc.WaitIdle(30000, 300);
+                AnalysisTests.Run(b);
+                Assert.Equal(new[] { "Analysis limits. The maximum number of combinations has been exceeded, 2 greater than 1." }, b.Errors());
+            }
+            finally { AnalysisTests.SetPlan("null"); }
         }
 
         [Fact]

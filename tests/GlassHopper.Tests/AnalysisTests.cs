@@ -215,7 +215,7 @@ namespace GlassHopper.Tests
             Assert.Equal(upstream.Guid, Results(m).StressesULS.Single().Combination);
         }
 
-        static void SetPlan(string json) => Assert.True(HttpClientFactory.PutAsync(Host.ApiUri, "api/test/plan-limits", json, true, true).Result.IsSuccessStatusCode);
+        internal static void SetPlan(string json) => Assert.True(HttpClientFactory.PutAsync(Host.ApiUri, "api/test/plan-limits", json, true, true).Result.IsSuccessStatusCode);
 
         // The plan's limits against 2 combinations, 231 nodes, 231 x (1 layer + 1) = 462 volume nodes, 1 layer, 1 package.
         [Theory]

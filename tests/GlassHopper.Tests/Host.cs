@@ -32,14 +32,20 @@ namespace GlassHopper.Tests
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Init()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             ApiUri = $"http://127.0.0.1:{port}";
             Environment.SetEnvironmentVariable("GLASSHOPPER_API_URI", ApiUri);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "glasshopper-tests-" + port));
             Server = ApiServer.Start(port, 0);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>A new document in millimetres, the active one.</summary>

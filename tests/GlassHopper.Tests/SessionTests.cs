@@ -57,25 +57,24 @@ namespace GlassHopper.Tests
         }
 
         [Fact]
-        public void PluginLoadsWithTheDesktopAppTokenAndClosingDisposesTheClients()
+        public void PluginLoadsWithTheDesktopAppTokenAndClosingEndsTheRequests()
         {
             Host.SignOut();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var desktop = ApiServer.Start(port, 3888);
+            var desktop = ApiServer.Start(Host.FreePort(), 3888);
             try
             {
-                Assert.Equal(GH_LoadingInstruction.Proceed, new GlassHopperLoader().PriorityLoad());
-                // The token PriorityLoad read is the one the desktop app hands out.
-                string token = new HttpClient().GetStringAsync("http://localhost:3888/api-token").GetAwaiter().GetResult();
-                Assert.Equal(token, Protection.GetApiToken());
-
-                // Empty email: the Auth component signs in with the desktop app's token.
+                // Nobody signed in to the desktop app: an empty email gives its error and the plug-in stays signed out.
                 var doc = Host.NewDocument();
                 var auth = doc.Add(new AuthComponentV2());
                 doc.Solve();
+                auth.Click();
+                doc.WaitIdle(30000, 300);
+                Assert.Equal(("No info.", "Not authenticated"), (auth.Errors().Single(), auth.Out<string>(0)));
+
+                // Signed in to it (the test's own call): the plug-in loads with its token, and the Auth component signs in with it.
+                string token = desktop.SignInDesktopApp();
+                Assert.Equal(GH_LoadingInstruction.Proceed, new GlassHopperLoader().PriorityLoad());
+                Assert.Equal(token, Protection.GetApiToken());
                 auth.Click();
                 doc.WaitIdle(30000, 300);
                 Assert.Equal("Authenticated (GALREREN), organization: Studio Vetro", auth.Out<string>(0));
@@ -87,10 +86,17 @@ namespace GlassHopper.Tests
                 Host.SignOut();
             }
 
-            var clients = (System.Collections.IDictionary)typeof(HttpClientFactory).GetField("_clients", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.NotEmpty(clients.Keys.Cast<object>());
-            RhinoApp.RaiseClosing();
-            Assert.Empty(clients.Keys.Cast<object>());
+            // Closing Rhino ends a request that is still waiting for its answer.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var pending = HttpClientFactory.GetAsync($"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}", "api-token", false, false);
+                RhinoApp.RaiseClosing();
+                Assert.True(((Task)pending).ContinueWith(_ => { }).Wait(10000));
+                Assert.True(pending.IsCanceled || pending.IsFaulted);
+            }
+            finally { silent.Stop(); }
         }
 
         [Fact]
@@ -332,15 +338,16 @@ namespace GlassHopper.Tests
         [Fact]
         public void GlassReportWritesThePdfIntoTheFolder()
         {
+            Host.SignOut();
             var doc = Host.NewDocument();
-            doc.SignIn();
             var folder = Path.Combine(Path.GetTempPath(), "glasshopper-report-" + Guid.NewGuid().ToString("N"), "Reports");
             Directory.CreateDirectory(folder);
             var job = doc.Add(new GlassJobComponent(), "Report pane");
             var report = doc.Add(new GlassReportComponent(), null, folder);
             report.Wire(0, job);
             doc.Solve();
-            Assert.NotNull(Job(job.Out<GlassJobReference>(0).JobId, j => true));
+            doc.SignIn(); // the job, placed before the sign-in, is made by it with its name
+            Assert.Equal("Report pane", (string)Job(job.Out<GlassJobReference>(0).JobId, j => true)["name"]);
             report.Click();
             report.WaitFor("Report Ready", "Report Failed");
             Assert.Equal(("Report Ready", "200 - Report completed"), (report.Message, report.Out<string>(0)));

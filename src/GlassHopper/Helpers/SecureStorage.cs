@@ -35,7 +35,9 @@ namespace GlassHopper.Helpers
         public static string Get(string key)
         {
             lock (_lock)
+            {
                 return Load().TryGetValue(key, out var value) ? value : null;
+            }
         }
 
         public static void Set(string key, string value)

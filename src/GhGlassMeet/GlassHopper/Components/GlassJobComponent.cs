@@ -36,6 +36,7 @@ namespace GlassHopper.Components
         private Dictionary<Guid, Guid> _jobReferences;
         private bool _jobAlreadyPresent;
         private AuthComponentBase.OnAuthCallback _makeGlassJobCallback;
+        private AuthComponentBase.OnAuthCallback _solveCallback;
         private bool isRunning = false;
         private bool runAgain = false;
         #endregion
@@ -226,7 +227,14 @@ namespace GlassHopper.Components
                     runAgain = true;
             };
 
-            AuthComponentBase.RegisterCallback(_makeGlassJobCallback);
+            _solveCallback = () =>
+            {
+                if (Params.Output[0].VolatileDataCount == 0)
+                    ExpireSolution(true); // not solved since the sign-in: the solve makes the job with its inputs
+                else
+                    _makeGlassJobCallback();
+            };
+            AuthComponentBase.RegisterCallback(_solveCallback);
 
             if (Instances.ActiveCanvas?.Document != null && Instances.ActiveCanvas.Document.Enabled)
                 {
@@ -240,7 +248,7 @@ namespace GlassHopper.Components
 
         public override void RemovedFromDocument(GH_Document document)
         {
-            AuthComponentBase.UnregisterCallback(_makeGlassJobCallback);
+            AuthComponentBase.UnregisterCallback(_solveCallback);
             base.RemovedFromDocument(document);
         }
 

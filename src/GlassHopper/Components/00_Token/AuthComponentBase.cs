@@ -88,7 +88,9 @@ namespace GlassHopper.Components
         private static void SignIn(string email, string password)
         {
             lock (_signInLock)
+            {
                 SignInLocked(email, password);
+            }
         }
 
         private static void SignInLocked(string email, string password)
@@ -173,13 +175,17 @@ namespace GlassHopper.Components
         public static void RegisterCallback(OnAuthCallback callback)
         {
             lock (_callbacks)
+            {
                 _callbacks.Add(callback);
+            }
         }
 
         public static void UnregisterCallback(OnAuthCallback callback)
         {
             lock (_callbacks)
+            {
                 _callbacks.Remove(callback);
+            }
         }
 
         /// <summary>
@@ -191,7 +197,9 @@ namespace GlassHopper.Components
                 return;
             OnAuthCallback[] callbacks;
             lock (_callbacks)
+            {
                 callbacks = _callbacks.ToArray();
+            }
             foreach (var callback in callbacks)
                 callback();
         }
@@ -205,13 +213,18 @@ namespace GlassHopper.Components
         public static bool TryAuthenticate()
         {
             lock (_signInLock)
-                return TryAuthenticateLocked();
+            {
+                if (IsAuthenticated())
+                    return true;
+                if (!TryAuthenticateLocked())
+                    return false;
+            }
+            InvokeCallbacks(); // as after the button: the plan limits of this sign-in, not the ones saved in the file
+            return true;
         }
 
         private static bool TryAuthenticateLocked()
         {
-            if (IsAuthenticated())
-                return true;
             try
             {
                 if (!_galrerenSignedOut && !string.IsNullOrEmpty(GetGalrerenToken()))
