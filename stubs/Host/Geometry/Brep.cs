@@ -11,7 +11,6 @@ public class BrepLoop
     internal BrepLoop(BrepLoopType type, List<Point3d> loop) { LoopType = type; points = loop; }
 
     public BrepLoopType LoopType { get; }
-    public Curve To3dCurve() => new PolylineCurve(points.Append(points[0]));
 }
 
 /// <summary>
@@ -259,21 +258,6 @@ public class Brep : GeometryBase
         }
         return new[] { b };
     }
-
-    /// <summary>Planar faces from closed curves: a curve inside a larger one becomes its inner loop.</summary>
-    public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance)
-    {
-        var faces = new List<Face>();
-        foreach (var l in inputLoops.Where(c => c != null && c.IsClosed).Select(c => c.Poly().P).OrderByDescending(l => Newell(l).Length))
-        {
-            var host = faces.FirstOrDefault(f => Math.Abs(f.Plane.DistanceTo(l[0])) <= Math.Max(tolerance, 1e-9) && f.Contains(l[0]));
-            if (host != null) host.AddInner(l);
-            else if (Face.Make(l) is Face f) faces.Add(f);
-        }
-        return faces.Count == 0 ? null : faces.Select(f => new Brep(new[] { f })).ToArray();
-    }
-
-    public static Brep[] CreatePlanarBreps(Curve inputLoop, double tolerance) => CreatePlanarBreps(new[] { inputLoop }, tolerance);
 
     /// <summary>Plain join: all faces of the inputs in one brep.</summary>
     public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)

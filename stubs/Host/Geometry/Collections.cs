@@ -17,7 +17,6 @@ public class MeshVertexList : IEnumerable<Point3f>
     }
 
     public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
-    public int Add(Point3f vertex) => Add((Point3d)vertex);
 
     public int Add(Point3d vertex)
     {
@@ -67,12 +66,6 @@ public class MeshVertexNormalList : IEnumerable<Vector3f>
 
     public int Count => m.N.Count;
     public Vector3f this[int index] => m.N[index];
-
-    public bool ComputeNormals()
-    {
-        m.RebuildNormals();
-        return true;
-    }
 
     public IEnumerator<Vector3f> GetEnumerator() => m.N.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

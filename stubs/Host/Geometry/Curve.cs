@@ -222,16 +222,11 @@ public class PolylineCurve : Curve
     private readonly List<Point3d> points = new();
     private List<double> ts = new();
 
-    public PolylineCurve() { }
-
     public PolylineCurve(IEnumerable<Point3d> points)
     {
         this.points.AddRange(points);
         ts = Enumerable.Range(0, this.points.Count).Select(i => (double)i).ToList();
     }
-
-    public int PointCount => points.Count;
-    public Point3d Point(int index) => points[index];
 
     public override Interval Domain
     {
@@ -273,9 +268,6 @@ public class PolylineCurve : Curve
 public class PolyCurve : Curve
 {
     private readonly List<Curve> segments = new();
-
-    public int SegmentCount => segments.Count;
-    public Curve SegmentCurve(int index) => segments[index];
 
     /// <summary>Appends a copy (the segments of a PolyCurve one by one).</summary>
     public bool Append(Curve curve)

@@ -20,7 +20,6 @@ public abstract class GeometryBase
 
     public bool Translate(Vector3d translationVector) => Transform(Geometry.Transform.Translation(translationVector));
     public BoundingBox GetBoundingBox(bool accurate) => new(BoxPoints);
-    public BoundingBox GetBoundingBox(Transform xform) => new(BoxPoints.Select(xform.Apply));
 }
 
 public abstract class SpaceMorph

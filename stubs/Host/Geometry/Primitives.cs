@@ -116,11 +116,6 @@ public struct BoundingBox
         Max = new Point3d(Math.Max(Max.X, point.X), Math.Max(Max.Y, point.Y), Math.Max(Max.Z, point.Z));
     }
 
-    public void Union(BoundingBox other)
-    {
-        if (other.IsValid) { Union(other.Min); Union(other.Max); }
-    }
-
     public bool Contains(Point3d point) =>
         IsValid && point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
 
@@ -145,27 +140,8 @@ public struct Transform
 
     public double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
 
-    public static Transform Identity => new(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
     public static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
     public static Transform Translation(double dx, double dy, double dz) => new(new double[] { 1, 0, 0, dx, 0, 1, 0, dy, 0, 0, 1, dz, 0, 0, 0, 1 });
-
-    /// <summary>Right-hand rotation by angle (radians) about axis through center (Rodrigues).</summary>
-    public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
-    {
-        Vector3d k = rotationAxis;
-        k.Unitize();
-        double c = Math.Cos(angleRadians), s = Math.Sin(angleRadians), t = 1 - c;
-        var r = new double[]
-        {
-            c + t * k.X * k.X, t * k.X * k.Y - s * k.Z, t * k.X * k.Z + s * k.Y, 0,
-            t * k.X * k.Y + s * k.Z, c + t * k.Y * k.Y, t * k.Y * k.Z - s * k.X, 0,
-            t * k.X * k.Z - s * k.Y, t * k.Y * k.Z + s * k.X, c + t * k.Z * k.Z, 0,
-            0, 0, 0, 1
-        };
-        var rot = new Transform(r);
-        Point3d moved = rot.Apply(rotationCenter);
-        return Translation(rotationCenter - moved) * rot;
-    }
 
     public static Transform operator *(Transform a, Transform b)
     {

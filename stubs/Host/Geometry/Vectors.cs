@@ -14,7 +14,6 @@ public struct Point3d : IEquatable<Point3d>
     public Point3d(Point3f point) : this(point.X, point.Y, point.Z) { }
     public Point3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
 
-    public static Point3d Origin => default;
     public static Point3d Unset => new(UnsetValue, UnsetValue, UnsetValue);
     public bool IsValid => Ok(X) && Ok(Y) && Ok(Z);
     internal static bool Ok(double d) => d != UnsetValue && !double.IsNaN(d) && !double.IsInfinity(d);
@@ -130,7 +129,6 @@ public struct Interval
     public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
 
     public double Length => T1 - T0;
-    public double Mid => (T0 + T1) / 2;
     public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
     public double NormalizedParameterAt(double parameter) => T1 == T0 ? 0 : (parameter - T0) / (T1 - T0);
 

@@ -17,19 +17,14 @@ namespace Grasshopper.GUI.Canvas
 
     public class GH_CanvasViewportChangedEventArgs : EventArgs
     {
-        public GH_CanvasViewportChangedEventArgs(GH_Viewport viewport) { Viewport = viewport; }
-        public GH_Viewport Viewport { get; }
     }
 
-    /// <summary>A real Windows Forms control (needs a display); Graphics is what RenderToCanvas draws on, set by the host.</summary>
+    /// <summary>A real Windows Forms control (needs a display).</summary>
     public class GH_Canvas : Control
     {
         public GH_Document Document { get; set; }
         public GH_Viewport Viewport { get; } = new GH_Viewport();
-        public Graphics Graphics { get; set; }
         public event EventHandler<GH_CanvasViewportChangedEventArgs> ViewportChanged;
-
-        public void OnViewportChanged() => ViewportChanged?.Invoke(this, new GH_CanvasViewportChangedEventArgs(Viewport));
     }
 
     public sealed class GH_Capsule : IDisposable

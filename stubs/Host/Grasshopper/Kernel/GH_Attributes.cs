@@ -10,16 +10,14 @@ namespace Grasshopper.Kernel
         RectangleF Bounds { get; set; }
         PointF Pivot { get; set; }
         bool Selected { get; set; }
-        void ExpireLayout();
         void PerformLayout();
-        void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
     }
 }
 
 namespace Grasshopper.Kernel.Attributes
 {
-    /// <summary>Draws the component as a box; the host calls PerformLayout, RenderToCanvas and RespondToMouseDown.</summary>
+    /// <summary>Draws the component as a box; the host calls PerformLayout and RespondToMouseDown.</summary>
     public class GH_ComponentAttributes : IGH_Attributes
     {
         public GH_ComponentAttributes(GH_Component owner) { Owner = owner; }
@@ -29,9 +27,7 @@ namespace Grasshopper.Kernel.Attributes
         public PointF Pivot { get; set; }
         public bool Selected { get; set; }
 
-        public void ExpireLayout() => Bounds = RectangleF.Empty;
         public void PerformLayout() => Layout();
-        public void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel) => Render(canvas, canvas.Graphics, channel);
 
         /// <summary>Gives the component a 100 x 60 box at the pivot.</summary>
         protected virtual void Layout() => Bounds = new RectangleF(Pivot.X, Pivot.Y, 100, 60);

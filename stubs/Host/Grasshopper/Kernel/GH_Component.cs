@@ -40,7 +40,6 @@ namespace Grasshopper.Kernel
         public int RunCount { get; private set; }
         /// <summary>A locked component is not solved.</summary>
         public bool Locked { get; set; }
-        public Bitmap Icon_24x24 => _iconOverride ?? Icon;
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
@@ -95,7 +94,6 @@ namespace Grasshopper.Kernel
 
             protected GH_ParamManager(GH_Component owner, List<IGH_Param> list) { Owner = owner; _list = list; }
 
-            public int ParamCount => _list.Count;
             public IGH_Param this[int index] => _list[index];
             public IGH_Param Param(int index) => _list[index];
 
@@ -134,7 +132,6 @@ namespace Grasshopper.Kernel
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(new Param_Integer(), name, nickname, description, access, @default);
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, @default);
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add(new Param_Boolean(), name, nickname, description, access, @default);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) => Add(new Param_Point(), name, nickname, description, access, @default);
             public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d @default) => Add(new Param_Vector(), name, nickname, description, access, @default);
         }
 

@@ -7,7 +7,6 @@ namespace Grasshopper.Kernel
     public enum GH_ParamAccess { item, list, tree }
     public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 10, Error = 20 }
     public enum GH_LoadingInstruction { Proceed, Abort }
-    public enum GH_GetterResult { success, cancel, accept }
 
     [Flags]
     public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16, obscure = 65536 }
@@ -85,11 +84,6 @@ namespace Grasshopper.Kernel
             lock (_messages) return _messages.Where(m => m.Key == level).Select(m => m.Value).ToList();
         }
 
-        public GH_RuntimeMessageLevel RuntimeMessageLevel
-        {
-            get { lock (_messages) return _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key); }
-        }
-
         public void ClearRuntimeMessages()
         {
             lock (_messages) _messages.Clear();
@@ -150,13 +144,6 @@ namespace Grasshopper.Kernel
                 from.RemoveAllSources();
             }
             return true;
-        }
-
-        public static bool MigrateOutputParameters(GH_Component oldComponent, GH_Component newComponent)
-        {
-            var n = Math.Min(oldComponent.Params.Output.Count, newComponent.Params.Output.Count);
-            var idx = Enumerable.Range(0, n).ToArray();
-            return MigrateOutputParameters(oldComponent, newComponent, idx, idx);
         }
 
         /// <summary>Rewires the recipients of the old outputs to the new outputs, keeping their place among the recipient's sources.</summary>

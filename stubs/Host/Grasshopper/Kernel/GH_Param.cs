@@ -7,7 +7,6 @@ namespace Grasshopper.Kernel
     {
         GH_ParamAccess Access { get; set; }
         bool Optional { get; set; }
-        Type Type { get; }
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
         void AddSource(IGH_Param source);
@@ -45,7 +44,6 @@ namespace Grasshopper.Kernel
 
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
-        public Type Type => typeof(T);
         public IList<IGH_Param> Sources { get; } = new List<IGH_Param>();
         public IList<IGH_Param> Recipients { get; } = new List<IGH_Param>();
         public IList<object> PersistentData => _persistent;
@@ -135,16 +133,6 @@ namespace Grasshopper.Kernel
         internal override IEnumerable<IGH_Param> InputParams => new IGH_Param[] { this };
         internal override IEnumerable<IGH_Param> OutputParams => new IGH_Param[] { this };
         internal override void Solve() => CollectData();
-    }
-
-    /// <summary>Base of plug-in parameters with persistent data, as in Grasshopper (prompts are never called here).</summary>
-    public abstract class GH_PersistentParam<T> : GH_Param<T>
-    {
-        protected GH_PersistentParam(string name, string nickname, string description, string category, string subCategory)
-            : base(name, nickname, description, category, subCategory, GH_ParamAccess.item) { }
-
-        protected abstract GH_GetterResult Prompt_Singular(ref T value);
-        protected abstract GH_GetterResult Prompt_Plural(ref List<T> values);
     }
 }
 

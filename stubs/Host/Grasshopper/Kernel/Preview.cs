@@ -27,12 +27,5 @@ namespace Grasshopper.Kernel
 
     public class GH_PreviewMeshArgs
     {
-        public GH_PreviewMeshArgs(RhinoViewport viewport, DisplayPipeline pipeline)
-        {
-            Viewport = viewport; Pipeline = pipeline;
-        }
-
-        public RhinoViewport Viewport { get; }
-        public DisplayPipeline Pipeline { get; }
     }
 }

@@ -70,7 +70,6 @@ namespace Grasshopper.Kernel.Types
     public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo
     {
         protected GH_GeometricGoo() { }
-        protected GH_GeometricGoo(T internal_data) : base(internal_data) { }
 
         public override bool IsValid => Value != null;
         public override IGH_Goo Duplicate() => DuplicateGeometry();
