@@ -5,7 +5,7 @@ public static class UnitsConvert
 {
     public enum LengthUnits { mm, cm, m, inch, ft, yd, Millimeter = mm, Millimeters = mm, M = m, Meter = m, Meters = m, Inch = inch, Feet = ft }
 
-    public enum ForceUnits { N, kN, kip, Newtons = N, Kilonewtons = kN, Kilopounds = kip }
+    public enum ForceUnits { N, kN, kip, lbf, Newtons = N, Kilonewtons = kN, Kilopounds = kip }
 
     public enum PressureUnits
     {
@@ -49,7 +49,7 @@ public static class UnitsConvert
 
     static double ToN(ForceUnits u) => u switch
     {
-        ForceUnits.N => 1, ForceUnits.kN => 1000, ForceUnits.kip => 1000 * PoundForce,
+        ForceUnits.N => 1, ForceUnits.kN => 1000, ForceUnits.kip => 1000 * PoundForce, ForceUnits.lbf => PoundForce,
         _ => throw new ArgumentOutOfRangeException(nameof(u))
     };
 

@@ -104,7 +104,7 @@ namespace GlassHopper.Components
                                                new g.Point3d(normalOfPoint.X, normalOfPoint.Y, normalOfPoint.Z))
                         ){ConstrainedSide = ConstrainedSides.Front, ConstrainedSurfaces = new[] { surfaceIndex } };
 
-                    restrain.AddStiffness(DOF.UxUy, stiffnessMMS * ownedLength);
+                    restrain.AddStiffness(DOF.UxUy, stiffnessMMS * grasshopperUnits.Convert(ownedLength, UnitsComponent.CurrentDocumentLength(), grasshopperUnits.LengthUnits.mm, 1));
                     gHRestraints.Add(new GH_Restraint(restrain));
                 }
             }

@@ -79,7 +79,7 @@ public static class PlateAnalysis
                 || combination.LimitState == LimitStates.ServiceArea && combination.Usage == LoadCombinationUsages.Deflection;
             if (!serviceability)
                 output.StressesULS = output.StressesULS.Append(StressCheck(input, combination, glass, stresses, pane)).ToArray();
-            if (serviceability || combination.LimitState == LimitStates.ULTIMATE_ULS && input.Standard is StandardASTM1300) // ASTM: deflection under the design load too
+            if (serviceability)
                 output.DisplacementsSLS = output.DisplacementsSLS.Append(DeflectionCheck(combination, glass[0], deflectionLimit, displacements[0][0], pane)).ToArray();
         }
         return output;
@@ -97,8 +97,8 @@ public static class PlateAnalysis
         UniformNormalAreaLoad l => l.Pressure,
         NormalAreaLoad l => l.Pressure * pane.Fraction(l.Shape),
         AreaLoad l => (l.P1 * pane.Normal.X + l.P2 * pane.Normal.Y + l.P3 * pane.Normal.Z) * pane.Fraction(l.Shape),
-        // kg/m³ · mm · mm/s² = 1e-12 N/mm²
-        GravityLoad l => layers.Where(g => !g.IsAirChamber).Sum(g => (g.LayerMaterial?.Density ?? 0) * g.Thickness) * l.Acceleration * 1e-12 * pane.Cosine(l.GravityVersor),
+        // density as the plug-in sends it, kg/m³ · 1e-6: (kg/m³ · 1e-6) · mm · mm/s² = 1e-6 N/mm²
+        GravityLoad l => layers.Where(g => !g.IsAirChamber).Sum(g => (g.LayerMaterial?.Density ?? 0) * g.Thickness) * l.Acceleration * 1e-6 * pane.Cosine(l.GravityVersor),
         ProjectedLoad l => l.P * pane.Cosine(l.GravityVersor) * Math.Abs(pane.Cosine(l.GravityVersor)),
         _ => 0 // climatic loads: left out by the stand-in
     };

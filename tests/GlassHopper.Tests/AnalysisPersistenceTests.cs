@@ -1,4 +1,4 @@
-// Job 47: saving (Write to a GH_Chunk) and reopening (Read into a new component) of the components that keep state.
+// Saving (Write to a GH_Chunk) and reopening (Read into a new component) of the components that keep state.
 using System.Threading;
 using System.Windows.Forms;
 using Galreren.Model.Combinations;
@@ -120,9 +120,7 @@ namespace GlassHopper.Tests
             var interlayers2 = doc2.Add(Open<InterlayerCatalogueComponent>(Save(interlayers)), 0);
             var silicones2 = doc2.Add(Open<StructuralSiliconesCatalougueComponent>(Save(silicones)), 2);
             doc2.Solve();
-            var pvb = interlayers2.Out<InterlayerMaterial>(0);
-            double temperature = 20;
-            Assert.Equal(("PVB standard", 8.0), (pvb.Name, pvb.GetShearModule(3, ref temperature)));
+            Assert.Equal(interlayers.Out<InterlayerMaterial>(0), interlayers2.Out<InterlayerMaterial>(0)); // with its shear tables
             Assert.Equal(2.4, silicones2.Out<double>(0));
         }
     }

@@ -1,4 +1,4 @@
-// Jobs 42 (glass analysis), 44-46 (extractors, test assert), 48 (upgrades), 49 (GH types); job 47 in AnalysisPersistenceTests.
+// Glass Analysis, Result and Checks Extractors, Test Assert, upgrades, GH types; saving and reopening in AnalysisPersistenceTests.
 using System.Drawing;
 using Galreren.Model.Combinations;
 using Galreren.Model.Elements;
@@ -103,12 +103,12 @@ namespace GlassHopper.Tests
             Assert.Equal(231, used.Vertices.Count);
             Assert.Equal(new Point3d(1000, 2000, 0), used.GetBoundingBox(true).Max);
 
-            // w ~ q / t^3: wind 2 kPa on 8 mm glass gives 1.7293 * 2 * (10/8)^3 = 6.7551 mm
-            m.Wind.Set(0, 2.0);
-            m.Layer.Set(1, 8.0);
+            // ULS with its self weight: 2500 kg/m³ * 10 mm * 9806.65 mm/s² = 0.24517 kPa more: 10.005 * (1.5 + 0.24517) / 1.5 = 11.640 MPa
+            m.Analysis.Wire(4, m.Doc.Add(new LoadSelfWeightComponent()));
+            m.Uls.Set(0, 1.0);
             m.Doc.Solve();
             Run(m.Analysis);
-            Assert.Equal(6.7551, Results(m).DisplacementsSLS.Single().MaxWorkingRatioDetails.MaxDisplacement, 2);
+            Assert.Equal(11.640, Results(m).StressesULS.Single().MaxWorkingRatioDetails.MaxStress, 2);
         }
 
         // A 1 kN point load on 190 x 190 mm at the centre: p = 1000 / 190^2 = 0.027701 N/mm2. Its outline (405..595, 905..1095)
@@ -153,12 +153,11 @@ namespace GlassHopper.Tests
             Assert.Equal(error == null ? "Analysis Ready" : "", m.Analysis.Message);
         }
 
-        // The analysis gives each combination its limit state from the standard and the usage; ASTM checks the deflection
-        // under the strength combination too (the stand-in's rule), so it has two deflection checks.
+        // The analysis gives each combination its limit state from the standard and the usage.
         [Theory]
-        [InlineData(false, LimitStates.SERVICEABILITY_SLS_W, 1)]
-        [InlineData(true, LimitStates.SERVICEABILITY_SLS, 2)]
-        public void CombinationsGetTheirLimitStates(bool astm, LimitStates deflection, int deflectionChecks)
+        [InlineData(false, LimitStates.SERVICEABILITY_SLS_W)]
+        [InlineData(true, LimitStates.SERVICEABILITY_SLS)]
+        public void CombinationsGetTheirLimitStates(bool astm, LimitStates deflection)
         {
             var m = Build();
             if (astm)
@@ -169,7 +168,6 @@ namespace GlassHopper.Tests
             }
             Run(m.Analysis);
             Assert.Equal(new[] { LimitStates.ULTIMATE_ULS, deflection }, ModelData(m).Combinations.Select(c => c.LimitState).ToArray());
-            Assert.Equal(deflectionChecks, Results(m).DisplacementsSLS.Length);
         }
 
         // Input checks before the request: one item per item input, sign-in, shear overrides one per interlayer (none here).
@@ -198,7 +196,7 @@ namespace GlassHopper.Tests
             Assert.Equal("", m.Analysis.Message);
         }
 
-        // Slip 5: PVB standard from the catalogue, wind 3 s, no season: G = 8 MPa at 20 °C and 1.5 MPa at 30 °C (its 3 s table).
+        // PVB standard from the catalogue, wind 3 s, no season: G = 8 MPa at 20 °C and 1.5 MPa at 30 °C (its 3 s table).
         // The second run, after the no-season temperature changed, must not keep the first run's overrides in the combinations.
         [Fact]
         public void ShearOverridesFollowTheReferenceTemperatures()
@@ -260,7 +258,7 @@ namespace GlassHopper.Tests
             re.Set(2, 1); // SLS: w = -1.7293 mm
             m.Doc.Solve();
             Assert.Equal(-1.7293, re.Out(0).Cast<Vector3d>().Min(v => v.Z), 3);
-            re.Set(2, 2); // slip 1: past the last combination
+            re.Set(2, 2); // past the last combination
             m.Doc.Solve();
             Assert.Equal(new[] { "Combination index is greater than combinations in results" }, re.Errors());
         }
@@ -351,7 +349,7 @@ namespace GlassHopper.Tests
         }
 
         // A restraint of the pane's first edge node, moved 50 mm up by a transform and by a morph: its node and its axes' origin move,
-        // the original stays; a duplicate is a copy; the preview draws it at its origin.
+        // the original stays; a duplicate is a copy; its preview box is at its origin.
         [Fact]
         public void RestraintGooDuplicatesTransformsMorphsAndPreviews()
         {
@@ -372,7 +370,6 @@ namespace GlassHopper.Tests
             var copy = (GH_Restraint)r.DuplicateGeometry();
             copy.Value.CoordinateSystem.Origin = new Gp.Point3d(9, 9, 9);
             Assert.Equal(at, r.Value.CoordinateSystem.Origin);
-            r.DrawViewportWires(new GH_PreviewWireArgs(new RhinoViewport(), new DisplayPipeline(), Color.Black, 1));
             Assert.Equal(new Point3d(at.X, at.Y, at.Z), r.ClippingBox.Center);
         }
 

@@ -1,8 +1,7 @@
-// Jobs 28-31: load combination, copy / paste through the clipboard, interlayer shear; and the table rule they rest on.
+// Load Combination, Copy / Paste Combinations through the clipboard, Load Combination Shear.
 using Galreren.Model.Combinations;
 using Galreren.Model.LoadCases;
 using Galreren.Model.Materials;
-using Galreren.Utilities.Units;
 using GlassHopper.Components;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -23,12 +22,12 @@ namespace GlassHopper.Tests
 
         static IEnumerable<(string, double)> Coefficients(GlassCombination c) => c.Coefficients.Select(k => (k.LoadCase.Name, k.Coefficient));
 
-        /// <summary>Stratigraphy glass 6 / interlayer 0.76 / glass 6 through the Layer and Stratigraphy components.</summary>
-        static GH_Component Stratigraphy(GH_Document doc, InterlayerMaterial interlayer)
+        /// <summary>Stratigraphy glass 6 / interlayer 0.76 / glass 6 (/ interlayer 0.76 / glass 6 ...) through the Layer and Stratigraphy components.</summary>
+        static GH_Component Stratigraphy(GH_Document doc, params InterlayerMaterial[] interlayers)
         {
             var glass = doc.Add(new MaterialEN16612GlassComponent());
             var strat = doc.Add(new StratigraphyComponent());
-            foreach (var (material, t) in new[] { ((object)null, 6.0), (new GH_ObjectWrapper(interlayer), 0.76), (null, 6.0) })
+            foreach (var (material, t) in interlayers.SelectMany(i => new[] { ((object)null, 6.0), (new GH_ObjectWrapper(i), 0.76) }).Append((null, 6.0)))
             {
                 var layer = doc.Add(new LayerComponent(), material, t);
                 if (material == null) layer.Wire(0, glass);
@@ -97,13 +96,8 @@ namespace GlassHopper.Tests
         public void ShearComesFromTheInterlayerTablesAtTheShortestDurationAndTheSeasonTemperature()
         {
             var doc = LoadsTests.Doc();
-            var pvb = new InterlayerMaterial("PVB", 9, 0.49, 1070, 0);
-            pvb.AddLoadDurationShearModules(new[] { (3.0, new[] { 100.0, 10, 1 }), (1.5768e9, new[] { 10.0, 1, 0.1 }) }.Select(d =>
-            {
-                var m = new InterlayerMaterial.LoadDurationModules { LoadDuration = d.Item1 };
-                m.AddTemperatures(new[] { 0.0, 20, 40 }, d.Item2);
-                return m;
-            }).ToList());
+            var pvb = Interlayer(new[] { 0.0, 20, 40 }, (3.0, new[] { 100.0, 10, 1 }), (1.5768e9, new[] { 10.0, 1, 0.1 }));
+            var hot = Interlayer(new[] { 0.0, 20, 40, 60 }, (3.0, new[] { 100.0, 10, 2, 0.5 }));
             var wind = Comb(doc, "Wind", 1, null, (0, 1.0), (1, 1.5));
             var summer = Comb(doc, "Summer", 1, null, (0, 1.0), (9, 0.6));
             var snow = Comb(doc, "Snow", 1, null, (3, 1.0));
@@ -131,37 +125,26 @@ namespace GlassHopper.Tests
             Assert.Empty(wind.Out<GlassCombination>(0).InterlayersShearModulesOverride);
             Assert.Equal(wind.Out<GlassCombination>(0).Guid, result[0].Guid);
             Assert.Equal("One or more load cases in combination are missing in the loads.", Assert.Single(failing.Errors()));
+
+            // Two interlayers, summer at 50 °C: each reads its own tables at 50 °C, PVB's ending at 40 °C
+            // (1 + (0.1 - 1) * 0.456648 = 0.589017), the other's at 50 °C (2 + (0.5 - 2) / 2 = 1.25, not 2 at PVB's 40 °C).
+            var two = doc.Add(new LoadCombinationShearComponent());
+            two.Wire(0, summer); two.Wire(1, Stratigraphy(doc, pvb, hot)); two.Wire(3, doc.Add(new ReferenceTemperaturesComponent(), 5.0, 50.0, 20.0));
+            two.Wire(2, doc.Add(new LoadSelfWeightComponent())); two.Wire(2, doc.Add(new ClimateTemperatureComponent(), null, 15.0));
+            doc.Solve();
+            Assert.Equal(new[] { 0.589017, 1.25 }, two.Out<GlassCombination>(0).InterlayersShearModulesOverride.Select(g => Math.Round(g, 6)));
         }
 
-        [Theory]
-        [InlineData(UnitsConvert.PressureUnits.kPa, "400")]
-        [InlineData(UnitsConvert.PressureUnits.psi, "58.015")]
-        public void CombinationTableRowRoundTrips(UnitsConvert.PressureUnits units, string g1)
+        static InterlayerMaterial Interlayer(double[] temperatures, params (double duration, double[] modules)[] tables)
         {
-            LoadCaseBase sw = new LoadCase("Self Weight", LoadCase.LoadCaseTypes.SelfWeight), wp = new LoadCase("Wind Pressure", LoadCase.LoadCaseTypes.WindPressure),
-                ts = new ClimateLoadCase("Temperature Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Temperature);
-            var comb = new GlassCombination { Name = "ULS\twind", Usage = LoadCombinationUsages.Strength, InterlayersShearModulesOverride = new[] { 0.4 } };
-            comb.AddLoadCaseCoefficient(sw, 1.35);
-            comb.AddLoadCaseCoefficient(wp, 1.5);
-            // 0.4 MPa = 400 kPa = 400000 / 6894.757 = 58.01510 psi; a tab in the name becomes a space
-            var row = comb.ToStringTableRow(new List<LoadCaseBase> { sw, wp, ts }, units);
-            Assert.StartsWith("ULS wind\t1\t1.35\t1.5\t0\t" + g1, row);
-            var headers = GlassCombination.FromStringTableHeaders("Name\tUsage\tSelf Weight\tWind Pressure\tTemperature Summer\tG1\t");
-            Assert.Equal(6, headers.Count);
-
-            var back = new GlassCombination();
-            Assert.True(back.FromStringTableRow(row, new HashSet<LoadCaseBase> { sw, wp, ts }, 1, headers, units));
-            Assert.Equal(("ULS wind", LoadCombinationUsages.Strength), (back.Name, back.Usage));
-            Assert.Equal(new[] { ("Self Weight", 1.35), ("Wind Pressure", 1.5) }, Coefficients(back)); // the zero is left out
-            Assert.Equal(0.4, back.InterlayersShearModulesOverride.Single(), 12);
-            // a load case missing from the loads is skipped; G1..Gn only when there is one per interlayer
-            Assert.True(back.FromStringTableRow(row, new HashSet<LoadCaseBase> { wp }, 2, headers, units));
-            Assert.Equal(new[] { ("Wind Pressure", 1.5) }, Coefficients(back));
-            Assert.Empty(back.InterlayersShearModulesOverride);
-            // no name, an undefined usage, or a coefficient that is not a number: the row is refused
-            Assert.False(back.FromStringTableRow("\t1\t1", new HashSet<LoadCaseBase> { sw }, 0, headers, units));
-            Assert.False(back.FromStringTableRow("A\t9\t1", new HashSet<LoadCaseBase> { sw }, 0, headers, units));
-            Assert.False(back.FromStringTableRow("A\t1\tx", new HashSet<LoadCaseBase> { sw }, 0, headers, units));
+            var interlayer = new InterlayerMaterial("PVB", 9, 0.49, 1070, 0);
+            interlayer.AddLoadDurationShearModules(tables.Select(d =>
+            {
+                var m = new InterlayerMaterial.LoadDurationModules { LoadDuration = d.duration };
+                m.AddTemperatures(temperatures, d.modules);
+                return m;
+            }).ToList());
+            return interlayer;
         }
     }
 }

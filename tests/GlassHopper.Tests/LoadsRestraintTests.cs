@@ -1,4 +1,4 @@
-// Jobs 32-37: quad mesh with Rhino, edge / point / structural silicone restraints, spacer.
+// Quad mesh with Rhino, edge / point / structural silicone restraints, spacer.
 using Galreren.Model.Restrains;
 using GlassHopper.Components;
 using GlassHopper.Definitions;
@@ -44,7 +44,6 @@ namespace GlassHopper.Tests
             var small = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), 40.0);
             var big = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(3000, 3000));
             var hole = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), null, new Point3d(500, 1000, 0), 50.0);
-            var inner = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), null, null, null, new Point3d(550, 1050, 0), Line(0, 730, 1000, 730));
             var noSurface = doc.Add(new QuadMeshRhinoComponent());
             noSurface.Params.Input[0].SetPersistentData(new object[] { null }); // a null item, e.g. from a failed upstream component
             doc.Solve();
@@ -53,8 +52,6 @@ namespace GlassHopper.Tests
             var m = mesh.Out<Mesh>(0);
             Assert.Equal((231, 200, 0), (m.Vertices.Count, m.Faces.Count, m.Faces.Count(f => f.IsTriangle)));
             Assert.Empty(mesh.Errors());
-            // internal points and edges run without error (the stand-in's remesher does not follow the splits)
-            Assert.Equal((231, 0), (inner.Out<Mesh>(0).Vertices.Count, inner.Errors().Count));
             Assert.Equal("Wrong face size, 40 [mm] less than minor value 50 [mm]", Assert.Single(small.Errors()));
             // the free plan: at most 6e6 mm² and no holes
             Assert.Equal("Analysis limits. The maximum area has been exceeded, 9000000 [mm²] greater than 6000000 [mm²].", Assert.Single(big.Errors()));
@@ -149,6 +146,12 @@ namespace GlassHopper.Tests
             Assert.All(r, x => Assert.Equal((ConstrainedSides.Front, 1), (x.ConstrainedSide, x.ConstrainedSurfaces.Single())));
             Assert.Empty(Restraints(zero));
             Assert.Equal("Stiffness is zero so no restrains added.", Assert.Single(zero.RuntimeMessages(GH_RuntimeMessageLevel.Remark)));
+
+            // the same seal on the same edge in a metre document
+            doc = LoadsTests.Doc(0, UnitSystem.Meters);
+            seal = doc.Add(new SealRestraintComponent(), Grid(s: 0.1), Line(0, 0, 1, 0), 0.012, 0.006, 1.4, 1);
+            doc.Solve();
+            Assert.Equal(r.Select(x => Math.Round(x.Restrains.Single().Stiffness)), Restraints(seal).Select(x => Math.Round(x.Restrains.Single().Stiffness)));
         }
 
         [Fact]

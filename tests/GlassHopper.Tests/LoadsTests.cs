@@ -1,4 +1,4 @@
-// Jobs 19-26: the load components, placed in a document of the host stand-in, wired and solved.
+// The load components, placed in a document of the host stand-in, wired and solved.
 using Galreren.Model.FiniteElementAnalysis;
 using Galreren.Model.LoadCases;
 using Galreren.Model.Loads;
@@ -91,6 +91,12 @@ namespace GlassHopper.Tests
             // with an orientation: AreaLoad along it, 1000 N / (200 x 100 mm) = 0.05 N/mm², load case 2
             var area = oriented.Out<AreaLoad>(0);
             Assert.Equal(("Point load 2", 0.0, 0.05), (area.LoadCase.Name, area.P1, Math.Round(area.P3, 12)));
+
+            // imperial: 200 lbf on 4 x 4 in = 889.644 N / 10322.56 mm² = 0.0861845 N/mm²
+            doc = Doc(1, UnitSystem.Inches);
+            normal = doc.Add(new LoadConcentratedComponent(), Pane(40, 80), new Point3d(20, 40, 0), 200.0, null, 4.0, 4.0);
+            doc.Solve();
+            Assert.Equal(0.0861845, normal.Out<NormalAreaLoad>(0).Pressure, 7);
         }
 
         [Theory]
@@ -142,12 +148,14 @@ namespace GlassHopper.Tests
             Assert.Equal(1.5768e9, ((ClimateLoad)altitude.Out(0)[0]).LoadCase.LoadDuration);
             Assert.Equal(28800.0, ((ClimateLoad)pressure.Out(0)[0]).LoadCase.LoadDuration);
 
-            // imperial: ft -> mm; a temperature difference of 18 °F is 10 °C (no 32 °F offset)
+            // imperial: ft -> mm; psf -> MPa (2151 psf * 47.880259 Pa/psf = 102990.437 Pa); a temperature difference of 18 °F is 10 °C (no 32 °F offset)
             doc = Doc(1, UnitSystem.Inches);
             altitude = doc.Add(new ClimateAltitudeComponent(), 0.0, 1000.0, 0.0);
+            pressure = doc.Add(new ClimatePressureComponent(), 2151.0, 2109.0, 2109.0);
             temperature = doc.Add(new ClimateTemperatureComponent(), 0.0, 18.0);
             doc.Solve();
             Assert.Equal(new[] { ("Altitude Summer", 304800.0, 0.0) }, Climate(altitude));
+            Assert.Equal(new[] { ("Pressure Winter", 0.102990437, 0.100979466) }, Climate(pressure));
             Assert.Equal(new[] { ("Temperature Summer", 10.0, 0.0) }, Climate(temperature));
         }
 

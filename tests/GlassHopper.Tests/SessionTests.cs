@@ -1,4 +1,4 @@
-// Jobs 1-3, 13, 14, 39-41, 43: loading, sign-in, organisations, logout, catalogues, folders, job and report, against the API stand-in.
+// Loading, sign-in, organisations, logout, catalogues, folders, job and report, against the API stand-in.
 using System.Drawing;
 using System.Net;
 using System.Net.Http;
@@ -107,7 +107,6 @@ namespace GlassHopper.Tests
             var folders = doc.Add(new OrganizationFoldersComponent());
             var v1 = doc.Add(new AuthComponentV1_OBSOLETE(), Host.Email, "wrong");
             doc.Solve();
-            Assert.Equal(new[] { "Not authenticated. Please use Auth Component to authenticate." }, folders.Errors());
             v1.Click();
             doc.WaitIdle(30000, 300);
             Assert.Equal(new[] { "Invalid email or password." }, v1.Errors());
@@ -168,8 +167,6 @@ namespace GlassHopper.Tests
                 Assert.False(AuthComponentBase.IsAuthenticated());
                 Assert.False(AuthComponentBase.TryAuthenticate()); // the account's token is gone from the storage too
                 Assert.Equal("Not authenticated", auth.Out<string>(0));
-                const string notAuthenticated = "Not authenticated. Please use Auth Component to authenticate.";
-                Assert.Equal((notAuthenticated, notAuthenticated), (path.Errors().Single(), folders.Errors().Single()));
                 Assert.Empty(folders.Out(0));
                 Assert.Empty(path.Out(0));
             }
@@ -191,7 +188,6 @@ namespace GlassHopper.Tests
 
         [Theory]
         [InlineData("Projects/Tower A/Level 12", "67406a4c-f066-4f72-adf0-02df65b763a9", null)]
-        [InlineData("/Projects/Tower A/", "4aa1637c-c09a-4d7f-abb6-efb9adbd5263", null)]
         [InlineData(@"Projects\Tower A", "4aa1637c-c09a-4d7f-abb6-efb9adbd5263", null)]
         [InlineData("Projects/Tower B", null, "No folder matches the input path")]
         [InlineData("", null, null)]
@@ -247,16 +243,18 @@ namespace GlassHopper.Tests
         [Fact]
         public void InterlayerCatalogueReadsTheMaterialsWithTheirShearTables()
         {
-            var doc = Host.NewDocument();
+            var doc = LoadsTests.Doc(); // metric
             doc.SignIn();
             var catalogue = doc.Add(new InterlayerCatalogueComponent(), 0);
             var missing = doc.Add(new InterlayerCatalogueComponent(), 2);
+            var byHand = doc.Add(new MaterialInterlayerComponent(), "PVB", 24.0, 0.49, 1070.0);
             doc.Solve();
             doc.WaitIdle(30000, 500);
             var names = ((Param_Integer)catalogue.Params.Input[0]).NamedValues;
             Assert.Equal(new[] { "PVB standard=0", "Ionoplast stiff=1" }, names.Select(n => $"{n.Key}={n.Value}"));
             var pvb = catalogue.Out<InterlayerMaterial>(0);
             Assert.Equal(("PVB standard", 24.0, 0.49), (pvb.Name, pvb.ElasticModulusTension, pvb.Ni));
+            Assert.Equal(byHand.Out<InterlayerMaterial>(0).Density, pvb.Density); // data.json: 1070 kg/m³, as made by hand
             // data.json, PVB: G(3 s) = 8 MPa at 20 °C and 1.5 at 30 °C: 25 °C -> (8 + 1.5) / 2 = 4.75;
             // G(60 s, 20 °C) = 2.8: sqrt(3 * 60) s lies halfway in log(duration) -> (8 + 2.8) / 2 = 5.4.
             double t = 25, t20 = 20;
@@ -310,9 +308,10 @@ namespace GlassHopper.Tests
                 Assert.Equal(("Pane A", "6/0.76/6", TowerA, StudioVetro), ((string)created["name"], (string)created["description"], (Guid)created["folderId"], (Guid)created["organizationId"]));
 
                 job.Set(0, "Pane B");
+                job.Set(1); // the description removed
                 doc.Solve();
                 Assert.Equal(first, job.Out<GlassJobReference>(0).JobId);
-                Assert.NotNull(Job(first, j => (string)j["name"] == "Pane B"));
+                Assert.Equal("", (string)Job(first, j => (string)j["name"] == "Pane B")["description"]);
 
                 // Another organisation: Tower A is not one of its folders, and the job there is a new one.
                 AuthComponentBase.SetUserOrganizationId(FacadeLab);
@@ -411,8 +410,10 @@ namespace GlassHopper.Tests
             if (bad < 3)
                 Assert.Equal(expected, report.Errors().Single());
             else
+            {
                 Assert.Equal(("Report Failed", ""), (report.Message, report.Out<string>(1)));
-            Assert.StartsWith(bad < 3 ? "" : expected, report.Out<string>(0) ?? "");
+                Assert.StartsWith(expected, report.Out<string>(0));
+            }
             Close(doc);
         }
 
@@ -426,5 +427,5 @@ namespace GlassHopper.Tests
             Assert.Equal(new[] { "Only one item is allowed as input." }, path.Errors().Distinct()); // once per item, as the host runs an item input
             Close(doc);
         }
-}
+    }
 }

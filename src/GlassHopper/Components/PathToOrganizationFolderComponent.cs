@@ -120,9 +120,12 @@ namespace GlassHopper.Components
                 if (!response.IsSuccessStatusCode)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Error: {response.StatusCode}");
-                    bool hadFolder = _folder != null;
-                    _folder = null;
-                    return hadFolder;
+                    if (_folder != null)
+                    {
+                        _folder = null;
+                        return true;
+                    }
+                    return false;
                 }
 
                 if (string.IsNullOrWhiteSpace(_inputPath))

@@ -285,6 +285,7 @@ namespace GlassHopper.Components
                 if (!DA.GetData(0, ref _jobName))
                     return;
 
+                _jobDescription = string.Empty;
                 DA.GetData(1, ref _jobDescription);
 
                 GH_OrganizationFolderReference organizationFolderReference = null;

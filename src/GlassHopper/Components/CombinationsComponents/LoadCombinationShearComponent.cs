@@ -109,7 +109,8 @@ namespace GlassHopper.Components
             double[] shearModules = new double[countInterlayers];
             for(int l = 0; l < countInterlayers; l++)
             {
-                double tmp = materials[l].GetShearModule(duration, ref temperature);
+                double interlayerTemperature = temperature; // each interlayer clamps it to its own tables
+                double tmp = materials[l].GetShearModule(duration, ref interlayerTemperature);
                 shearModules[l] = Math.Max(0.01, tmp);
             }
             comb.InterlayersShearModulesOverride=shearModules;

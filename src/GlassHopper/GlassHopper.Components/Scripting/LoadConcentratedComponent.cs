@@ -261,7 +261,7 @@ namespace GlassHopper.Components
                 case UnitsComponent.UnitsSystems.Imperial:
                     value = Galreren.Utilities.Units.UnitsConvert.Convert(
                         value,
-                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.Kilopounds,
+                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.lbf,
                         Galreren.Utilities.Units.UnitsConvert.ForceUnits.Newtons);
                     break;
                 default:

@@ -173,7 +173,7 @@ namespace GlassHopper.Components
                     if (system == UnitsSystems.Metric) return UnitsConvert.Convert(value, 
                         UnitsConvert.PressureUnits.kPa, UnitsConvert.PressureUnits.MPa, 1);
                     else if (system == UnitsSystems.Imperial) return UnitsConvert.Convert(value, 
-                        UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, 1);
+                        UnitsConvert.PressureUnits.psf, UnitsConvert.PressureUnits.MPa, 1);
                     break;
                 case UnitsKinds.Stress:
                     if (system == UnitsSystems.Metric) return value;
