@@ -143,15 +143,6 @@ public struct Transform
     public static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
     public static Transform Translation(double dx, double dy, double dz) => new(new double[] { 1, 0, 0, dx, 0, 1, 0, dy, 0, 0, 1, dz, 0, 0, 0, 1 });
 
-    public static Transform operator *(Transform a, Transform b)
-    {
-        var r = new double[16];
-        for (int i = 0; i < 4; i++)
-            for (int j = 0; j < 4; j++)
-                for (int k = 0; k < 4; k++) r[i * 4 + j] += a[i, k] * b[k, j];
-        return new(r);
-    }
-
     internal Point3d Apply(Point3d p)
     {
         double w = this[3, 0] * p.X + this[3, 1] * p.Y + this[3, 2] * p.Z + this[3, 3];

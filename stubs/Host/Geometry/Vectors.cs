@@ -26,7 +26,6 @@ public struct Point3d : IEquatable<Point3d>
     public static Point3d operator -(Point3d p, Vector3d v) => new(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
     public static Vector3d operator -(Point3d a, Point3d b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Point3d operator *(Point3d p, double t) => new(p.X * t, p.Y * t, p.Z * t);
-    public static Point3d operator *(double t, Point3d p) => p * t;
     public static Point3d operator /(Point3d p, double t) => new(p.X / t, p.Y / t, p.Z / t);
     public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
     public static bool operator !=(Point3d a, Point3d b) => !(a == b);
