@@ -1,5 +1,4 @@
 // Glass Analysis, Result and Checks Extractors, Test Assert, upgrades, GH types; saving and reopening in AnalysisPersistenceTests.
-using System.Drawing;
 using Galreren.Model.Combinations;
 using Galreren.Model.Elements;
 using Galreren.Model.Restrains;
@@ -10,7 +9,6 @@ using GlassHopper.Helpers;
 using GlassHopper.Types;
 using GlassHopper.Upgrade;
 using Grasshopper.Kernel;
-using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
 using Gp = Galreren.Geometry;
