@@ -37,7 +37,7 @@ namespace GlassHopper.Components
             var combinations = new List<Galreren.Model.Combinations.GlassCombination>();
 
             if (!DA.GetData(0, ref wrapper)) return;
-            results = (GlassAnalysisOutput)wrapper.Value;
+            results = wrapper.Value as GlassAnalysisOutput;
             if (results == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong results object");
@@ -45,7 +45,7 @@ namespace GlassHopper.Components
             }
 
             if (!DA.GetData(1, ref stratWrapper)) return;
-            strat = (Galreren.Model.Sections.Glass.GlassPlateProperty)stratWrapper.Value;
+            strat = stratWrapper.Value as Galreren.Model.Sections.Glass.GlassPlateProperty;
             if (strat == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong stratigraphy object");
@@ -55,7 +55,7 @@ namespace GlassHopper.Components
             if (!DA.GetDataList(2, combWrappers)) return;
             for (int c = 0; c < combWrappers.Count; ++c)
             {
-                var combinationWrapper = (Galreren.Model.Combinations.GlassCombination)combWrappers[c].Value;
+                var combinationWrapper = combWrappers[c].Value as Galreren.Model.Combinations.GlassCombination;
                 if (combinationWrapper == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong combination object {c} object");

@@ -60,7 +60,7 @@ namespace GlassHopper.Components
             if (!DA.GetData(4, ref sideIndex)) return;
             if (!DA.GetData(5, ref compIndex)) return;
 
-            glassResults = (GlassAnalysisOutput)wrapper.Value;
+            glassResults = wrapper.Value as GlassAnalysisOutput;
             if (glassResults == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong results object");

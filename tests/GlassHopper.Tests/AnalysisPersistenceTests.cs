@@ -8,6 +8,7 @@ using GlassHopper.Components;
 using GlassHopper.Definitions;
 using GlassHopper.Definitions.Apps;
 using Grasshopper.Kernel;
+using Newtonsoft.Json;
 using Rhino.Geometry;
 using Xunit;
 
@@ -30,9 +31,9 @@ namespace GlassHopper.Tests
         }
 
         /// <summary>The reopened component in the place of the saved one: same inputs, same recipients.</summary>
-        static T Reopen<T>(T saved) where T : GH_Component, new()
+        static T Reopen<T>(T saved, GH_Chunk? chunk = null) where T : GH_Component, new()
         {
-            var c = Open<T>(Save(saved));
+            var c = Open<T>(chunk ?? Save(saved));
             for (int i = 0; i < saved.Params.Input.Count; i++)
             {
                 c.Params.Input[i].SetPersistentData(saved.Params.Input[i].PersistentData.ToArray());
@@ -72,6 +73,23 @@ namespace GlassHopper.Tests
                 Assert.Equal(new[] { "Analysis limits. The maximum number of combinations has been exceeded, 2 greater than 1." }, b.Errors());
             }
             finally { AnalysisTests.SetPlan("null"); }
+        }
+
+        // A document whose saved combinations or results name a type outside the model is refused, not built.
+        [Fact]
+        public void SavedTypesOutsideTheModelAreRefused()
+        {
+            const string foreign = "{\"$type\":\"System.Version, mscorlib\"}";
+            var paste = new GH_Chunk("Object");
+            paste.SetString("Combinations", "[{\"Coefficients\":[{\"LoadCase\":" + foreign + "}]}]");
+            Assert.Equal("Type 'System.Version, mscorlib' is not expected.", Assert.Throws<JsonSerializationException>(() => new LoadCombinationPasteComponent().Read(paste)).Message);
+
+            var m = AnalysisTests.Build();
+            var saved = Save(m.Analysis);
+            saved.SetString("Results", "{\"Layers\":" + foreign + "}");
+            var a = Reopen((GlassAnalysisComponentV2)m.Analysis, saved);
+            m.Doc.Solve();
+            Assert.Equal(new[] { "Type 'System.Version, mscorlib' is not expected." }, a.Errors());
         }
 
         [Fact]

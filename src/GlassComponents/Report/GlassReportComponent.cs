@@ -75,7 +75,7 @@ namespace GlassHopper.Components
 
                         string gdlFilePath = OnPingDocument()?.FilePath ?? string.Empty;
 
-                        if (!string.IsNullOrWhiteSpace(folderPath) && !Directory.Exists(folderPath))
+                        if (!string.IsNullOrWhiteSpace(folderPath) && !Directory.Exists(folderPath) && Path.HasExtension(folderPath))
                         {
                             // Se includi anche il file
                             folderPath = Path.GetDirectoryName(folderPath);
@@ -142,9 +142,12 @@ namespace GlassHopper.Components
                     GH_ObjectWrapper input_gj = new(); // Creates an empty object wrapper
                     folderPath = "";
                     if (!DA.GetData(0, ref input_gj))
+                    {
+                        _status = ExecutionStatus.IDLE;
                         return;
+                    }
 
-                    _glassJobReference = (GlassJobReference)input_gj.Value;
+                    _glassJobReference = input_gj.Value as GlassJobReference;
                     if (_glassJobReference == null)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong glass model reference object");
@@ -195,7 +198,9 @@ namespace GlassHopper.Components
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Exception: " + e.Message);
                 lock (_lockObj)
                 {
-                    _status = ExecutionStatus.IDLE;
+                    _responseStatus = 0;
+                    _responseMessage = "Exception: " + e.Message;
+                    _status = ExecutionStatus.READY;
                     ExpireSolution(true);
                 }
             }

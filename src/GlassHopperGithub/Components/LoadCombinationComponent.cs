@@ -218,7 +218,7 @@ namespace GlassHopper.Components
             return base.Read(reader);
         }
 
-        private static void EnsureKnownTypes(string json)
+        internal static void EnsureKnownTypes(string json)
         {
             if (string.IsNullOrWhiteSpace(json) || !(JToken.Parse(json) is JContainer container))
                 return;
@@ -238,7 +238,7 @@ namespace GlassHopper.Components
                 var assemblyName = split < 0 ? null : value.Substring(split + 1).Trim();
                 var type = binder.BindToType(assemblyName, typeName);
                 if (!IsKnownType(type))
-                    throw new JsonSerializationException($"Type '{value}' is not expected in a load combination.");
+                    throw new JsonSerializationException($"Type '{value}' is not expected.");
             }
         }
 

@@ -95,10 +95,12 @@ namespace GlassHopper.Components
 
                     try
                     {
-                        var th = new Thread(() => Clipboard.SetText(text));
+                        Exception clipboardError = null;
+                        var th = new Thread(() => { try { Clipboard.SetText(text); } catch (Exception e) { clipboardError = e; } });
                         th.SetApartmentState(ApartmentState.STA);
                         th.Start();
                         th.Join();
+                        if (clipboardError != null) throw clipboardError;
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Data copied to clipboard.");
                     }
                     catch (Exception ex)

@@ -85,10 +85,12 @@ namespace GlassHopper.Components
                 // Read clipboard as tab-delimited text (STA thread)
                 try
                 {
-                    var t = new Thread(() => { clipboardText = Clipboard.GetText(); });
+                    Exception clipboardError = null;
+                    var t = new Thread(() => { try { clipboardText = Clipboard.GetText(); } catch (Exception e) { clipboardError = e; } });
                     t.SetApartmentState(ApartmentState.STA);
                     t.Start();
                     t.Join();
+                    if (clipboardError != null) throw clipboardError;
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Blank, "Data read from clipboard.");
                 }
                 catch (Exception ex)
@@ -168,6 +170,7 @@ namespace GlassHopper.Components
             string dataBuc = "";
             if (reader.TryGetString("Combinations", ref dataBuc))
             {
+                LoadCombinationComponent.EnsureKnownTypes(dataBuc);
                 _combinations = JsonConvert.DeserializeObject<List<GlassCombination>>(dataBuc, settings);
             }
             else _combinations = new List<GlassCombination>();

@@ -165,7 +165,7 @@ namespace GlassHopper.Components
                 return false;
             }
 
-            double loadDuration = combLoads.Min(l => l.LoadCase.LoadDuration);
+            double loadDuration = combLoads.Select(l => l.LoadCase.LoadDuration).DefaultIfEmpty(3).Min();
             if (loadDuration < 3) loadDuration = 3; //se la durata del carico è inferiore a tre sec la durata del carico vento viene fissata a 3 sec come da istruzioni CNR DT 210 2013 al paragrafo 4.3.3.4
             double temperature = GetTemperature(referenceTemperatures, combination);
             AddShearModules(countInterlayers, materials, combination, loadDuration, temperature);

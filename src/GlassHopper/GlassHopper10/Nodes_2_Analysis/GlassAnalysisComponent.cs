@@ -218,6 +218,7 @@ namespace GlassHopper.Components
                         deserializationOptions.Converters.Add(new ResultDisplacementJsonConverter<float>());
                         deserializationOptions.Converters.Add(new ResultTensor3DJsonConverter<float>());
 
+                        LoadCombinationComponent.EnsureKnownTypes(_analysisJsonResult);
                         GlassAnalysisOutput analysisOutput = JsonConvert.DeserializeObject<GlassAnalysisOutput>(_analysisJsonResult, deserializationOptions);
 
                         DA.SetData(0, "200 - Analysis completed");
@@ -296,6 +297,7 @@ namespace GlassHopper.Components
                     //mesh
                     if (!DA.GetData(0, ref rhMesh))
                     {
+                        _status = ExecutionStatus.IDLE;
                         return;
                     }
                     if (rhMesh.Normals.Count != rhMesh.Vertices.Count)
@@ -309,7 +311,7 @@ namespace GlassHopper.Components
                     {
                         return;
                     }
-                    var glassStandard = (Standard)ghObject.Value;
+                    var glassStandard = ghObject.Value as Standard;
                     if (glassStandard == null)
                     {
                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong standard object");
@@ -324,7 +326,7 @@ namespace GlassHopper.Components
                     {
                         return;
                     }
-                    var stratigraphy = (GlassPlateProperty)ghObject.Value;
+                    var stratigraphy = ghObject.Value as GlassPlateProperty;
                     if (stratigraphy == null)
                     {
                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong stratigraphy object");
@@ -571,7 +573,7 @@ namespace GlassHopper.Components
                     {
                         return;
                     }
-                    GlassJobReference? reference = (GlassJobReference?)ghObject.Value;
+                    GlassJobReference? reference = ghObject.Value as GlassJobReference;
                     if (reference == null)
                     {
                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong glass model reference object");
@@ -607,6 +609,8 @@ namespace GlassHopper.Components
                     if (referenceTemperatures == null)
                     {
                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong type for reference temperatures.");
+                        _status = ExecutionStatus.IDLE;
+                        Message = "";
                         return;
                     }
                     _glassModelData.ReferenceTemperatures = referenceTemperatures;
@@ -622,6 +626,8 @@ namespace GlassHopper.Components
                         if (AnalysisOptions == null)
                         {
                             this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong type for analysis options.");
+                            _status = ExecutionStatus.IDLE;
+                            Message = "";
                             return;
                         }
                         _glassModelData.AnalysisOptions = AnalysisOptions;
@@ -638,6 +644,8 @@ namespace GlassHopper.Components
                             if (!LoadCombinationShearComponent.GetInterlayersMaterials(_glassModelData.Stratigraphy, out interlayersMaterials, out currentLayer))
                             {
                                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong material for interlayer at layer {currentLayer}.");
+                                _status = ExecutionStatus.IDLE;
+                                Message = "";
                                 return;
                             }
 
@@ -651,6 +659,8 @@ namespace GlassHopper.Components
                                         countInterlayers, interlayersMaterials, combination, out string? message))
                                     {
                                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, message);
+                                        _status = ExecutionStatus.IDLE;
+                                        Message = "";
                                         return;
                                     }
                                 }
@@ -673,12 +683,12 @@ namespace GlassHopper.Components
                     if (!CheckAreLimitsMet(_glassModelData.Mesh.Vertices.Count, _glassModelData.Stratigraphy.Count, _glassModelData.Combinations.Count, _glassModelData.Stratigraphy.PackagesCount))
                         return;
 
-                    //Sending the request
-                    _ = SendAnalysis(data);
-
                     //Updating status to waiting
                     Message = "Analyzing Glass";
                     _status = ExecutionStatus.WAITING;
+
+                    //Sending the request
+                    _ = SendAnalysis(data);
                     ExpireSolution(true);
                 }
                 return;
@@ -697,7 +707,7 @@ namespace GlassHopper.Components
         {
             try
             {
-                HttpResponseMessage response = await HttpClientFactory.PostAsync(GlassHopperLoader.AppsApiServerUri, GlassHopperLoader.AppsApiPath
+                using HttpResponseMessage response = await HttpClientFactory.PostAsync(GlassHopperLoader.AppsApiServerUri, GlassHopperLoader.AppsApiPath
                     + "GlassChecker/analysis", data, true, true, AnalysisTimeOutInSeconds);
                 _responseStatus = (int)response.StatusCode;
                 var responseString = await response.Content.ReadAsStringAsync();
@@ -721,8 +731,9 @@ namespace GlassHopper.Components
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Exception: " + e.Message);
                 lock (_lockObj)
                 {
-                    _status = ExecutionStatus.IDLE;
-                    Message = "";
+                    _responseStatus = 0;
+                    _responseMessage = "Exception: " + e.Message;
+                    _status = ExecutionStatus.READY;
                     ExpireSolution(true);
                 }
                 return;
@@ -767,7 +778,10 @@ namespace GlassHopper.Components
             string read = string.Empty;
             _glassModelData = new();
             if (reader.TryGetString("GlassModel", ref read) && read.Length > 0)
+            {
+                LoadCombinationComponent.EnsureKnownTypes(read);
                 _glassModelData = GlassAnalysisInput.FromJson(read);
+            }
             _analysisJsonResult = reader.GetString("Results");
             if (_analysisJsonResult.Length > 0)
             {

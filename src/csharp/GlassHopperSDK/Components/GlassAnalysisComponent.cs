@@ -192,6 +192,7 @@ namespace GlassHopper.Components
                         settings.Converters.Add(new ResultDisplacementJsonConverter<float>());
                         settings.Converters.Add(new ResultTensor3DJsonConverter<float>());
 
+                        LoadCombinationComponent.EnsureKnownTypes(_analysisJsonResult);
                         GlassAnalysisOutput glassAnalysisOutput = JsonConvert.DeserializeObject<GlassAnalysisOutput>(_analysisJsonResult, settings);
                         DA.SetData(0, "200 - Analysis completed");
                         DA.SetData(1, new GH_ObjectWrapper(glassAnalysisOutput));
@@ -257,6 +258,7 @@ namespace GlassHopper.Components
 
                     if (!DA.GetData((int)ParamsIdx.MESH, ref twDimMesh))
                     {
+                        _status = ExecutionStatus.IDLE;
                         return;
                     }
 
@@ -270,7 +272,7 @@ namespace GlassHopper.Components
                         return;
                     }
 
-                    Standard standard = (Standard)glassObj.Value;
+                    Standard standard = glassObj.Value as Standard;
 
                     if (standard == null)
                     {
@@ -286,7 +288,7 @@ namespace GlassHopper.Components
                         return;
                     }
 
-                    GlassPlateProperty stratigraphy = (GlassPlateProperty)glassObj.Value;
+                    GlassPlateProperty stratigraphy = glassObj.Value as GlassPlateProperty;
 
                     if (stratigraphy == null)
                     {
@@ -430,9 +432,10 @@ namespace GlassHopper.Components
 
                     foreach (var glassCombination in glassObjectsTmp)
                     {
-                        var combination = (GlassCombination)glassCombination.Value;
+                        var combination = (GlassCombination)((GlassCombination)glassCombination.Value)?.Clone();
                         if (combination != null)
                         {
+                            combination.Guid = ((GlassCombination)glassCombination.Value).Guid;
 
                             Dictionary<string, double> coefficientsPerLoadCase = new Dictionary<string, double>();
 
@@ -534,7 +537,7 @@ namespace GlassHopper.Components
                         return;
                     }
 
-                    GlassJobReference glassJobReference = (GlassJobReference)glassObj.Value;
+                    GlassJobReference glassJobReference = glassObj.Value as GlassJobReference;
 
                     if (glassJobReference == null)
                     {
@@ -573,6 +576,7 @@ namespace GlassHopper.Components
                     if (_glassModelData.ReferenceTemperatures == null)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong type for reference temperatures.");
+                        _status = ExecutionStatus.IDLE;
                         return;
                     }
 
@@ -587,6 +591,7 @@ namespace GlassHopper.Components
                         if (_glassModelData.AnalysisOptions == null)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong type for analysis options.");
+                            _status = ExecutionStatus.IDLE;
                             return;
                         }
                     }
@@ -601,6 +606,7 @@ namespace GlassHopper.Components
                                                                                   out int mtrlErrorIdx))
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong material for interlayer at layer {mtrlErrorIdx}.");
+                            _status = ExecutionStatus.IDLE;
                             return;
                         }
 
@@ -620,6 +626,7 @@ namespace GlassHopper.Components
                                     continue;
 
                                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, errMsg);
+                                _status = ExecutionStatus.IDLE;
                                 return;
                             }
                             else if (interShearOverridesCnt != 0 && interShearOverridesCnt != interlayersCount)
@@ -638,9 +645,9 @@ namespace GlassHopper.Components
 
                     if (CheckAreLimitsMet(_glassModelData.Mesh.Vertices.Count, _glassModelData.Stratigraphy.Count, _glassModelData.Combinations.Count, _glassModelData.Stratigraphy.CountAirChambers) == false)
                     {
+                        _status = ExecutionStatus.WAITING;
                         _ = SendAnalysis(jsonInput);
                         Message = "Analyzing Glass";
-                        _status = ExecutionStatus.WAITING;
                         ExpireSolution(true);
                     }
                 }
@@ -656,7 +663,7 @@ namespace GlassHopper.Components
         {
             try
             {
-                HttpResponseMessage response = await HttpClientFactory.PostAsync(GlassHopperLoader.AppsApiServerUri, "api/GlassChecker/analysis", data, true, true, AnalysisTimeOutInSeconds);
+                using HttpResponseMessage response = await HttpClientFactory.PostAsync(GlassHopperLoader.AppsApiServerUri, "api/GlassChecker/analysis", data, true, true, AnalysisTimeOutInSeconds);
 
                 _responseStatus = (int)response.StatusCode;
 
@@ -680,7 +687,9 @@ namespace GlassHopper.Components
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Exception: " + exc.Message);
                 lock (_lockObj)
                 {
-                    _status = ExecutionStatus.IDLE;
+                    _responseStatus = 0;
+                    _responseMessage = "Exception: " + exc.Message;
+                    _status = ExecutionStatus.READY;
                     ExpireSolution(true);
                 }
             }
@@ -722,6 +731,7 @@ namespace GlassHopper.Components
 
             if (reader.TryGetString("GlassModel", ref json) && json.Length > 0)
             {
+                LoadCombinationComponent.EnsureKnownTypes(json);
                 _glassModelData = GlassAnalysisInput.FromJson(json);
             }
 
