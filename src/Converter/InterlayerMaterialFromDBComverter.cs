@@ -43,16 +43,13 @@ namespace GlassHopper.Converter
                         material.AlfaThermalExpansion = reader.ReadAsDouble()!.Value;
                         break;
                     case "standards":
-                        reader.Read();
-                        reader.Read();
+                        reader.Skip();
                         break;
                     case "tensileStressStrainTable":
-                        reader.Read();
-                        reader.Read();
+                        reader.Skip();
                         break;
                     case "compressiveStressStrainTable":
-                        reader.Read();
-                        reader.Read();
+                        reader.Skip();
                         break;
                     case "shearLoadModules":
                         {
@@ -71,7 +68,8 @@ namespace GlassHopper.Converter
                             break;
                         }
                     default:
-                        reader.Read();
+                        reader.Skip();
+                        readLoadModule = true; // a skipped object ends on its own end-object
                         break;
                 }
             }
@@ -124,7 +122,7 @@ namespace GlassHopper.Converter
                                                     moduli.Add(reader.ReadAsDouble()!.Value);
                                                     break;
                                                 default:
-                                                    reader.Read();
+                                                    reader.Skip();
                                                     break;
                                             }
                                         }
@@ -135,7 +133,8 @@ namespace GlassHopper.Converter
                                     break;
                                 }
                             default:
-                                reader.Read();
+                                reader.Skip();
+                                exitLoop = true; // a skipped array ends on its own end-array
                                 break;
                         }
 

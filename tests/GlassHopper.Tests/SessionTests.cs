@@ -148,6 +148,8 @@ namespace GlassHopper.Tests
             var path = doc.Add(new PathToOrganizationFolderComponent(), "Projects");
             var folders = doc.Add(new OrganizationFoldersComponent());
             var logout = doc.Add(new LogoutComponent());
+            var counter = doc.Add(new Counter());
+            counter.Wire(0, logout);
             doc.Solve();
             Assert.Equal(("False", "Projects"), (logout.Out<string>(0), path.Out<GH_OrganizationFolderReference>(0).Value.Name));
             Assert.Equal(5, folders.Out(0).Count);
@@ -159,11 +161,13 @@ namespace GlassHopper.Tests
             Assert.StartsWith("This component cannot run because another document", otherLogout.Errors().Single());
             Close(other);
 
+            counter.Solves = 0;
             logout.Click();
             doc.WaitIdle(30000, 300);
             try
             {
                 Assert.Equal(("Logged Out", "True"), (logout.Message, logout.Out<string>(0)));
+                Assert.Equal(1, counter.Solves); // Logout did not expire itself during its own solution
                 Assert.False(AuthComponentBase.IsAuthenticated());
                 Assert.False(AuthComponentBase.TryAuthenticate()); // the account's token is gone from the storage too
                 Assert.Equal("Not authenticated", auth.Out<string>(0));
@@ -226,6 +230,11 @@ namespace GlassHopper.Tests
             counter.Solves = 0;
             try
             {
+                path.Set(0, "Archive"); // another folder: one solution, not a second one from expiring itself mid-solve
+                doc.Solve();
+                Assert.Equal(("Archive", 1), (path.Out<GH_OrganizationFolderReference>(0).Value.Name, counter.Solves));
+                counter.Solves = 0;
+
                 // An organisation the server does not know: every folder request answers 404.
                 AuthComponentBase.SetUserOrganizationId(Guid.NewGuid());
                 doc.WaitIdle(30000, 500);
@@ -261,6 +270,10 @@ namespace GlassHopper.Tests
             Assert.Equal(4.75, pvb.GetShearModule(3, ref t), 9);
             Assert.Equal(5.4, pvb.GetShearModule(Math.Sqrt(180), ref t20), 9);
             Assert.Equal(new[] { "The requested material was not found. Check Authentication." }, missing.Warnings());
+            // Standards as objects with their own id and name: skipped whole, the material's fields kept.
+            var json = "[{'id':'c7dc5fd7-9ee1-4c23-94a0-465621fb4475','name':'PVB','standards':[{'id':'2c1efe49-ccdb-410b-a353-8cd12608c7fb','name':'EN 16613'}],'tensileYoungModulus':24}]";
+            var read = JsonConvert.DeserializeObject<InterlayerMaterial[]>(json, new Converter.InterlayerMaterialFromDBComverter()).Single();
+            Assert.Equal(("PVB", 24.0), (read.Name, read.ElasticModulusTension));
             Close(doc);
         }
 

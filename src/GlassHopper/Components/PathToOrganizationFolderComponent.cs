@@ -80,7 +80,7 @@ namespace GlassHopper.Components
                 return;
             }
 
-            _getFolderCallback?.Invoke();
+            Task.Run(() => TryUpdateFolderAsync()).GetAwaiter().GetResult();
 
             if (_folder is null)
                 DA.SetData(0, new GH_OrganizationFolderReference());
@@ -181,6 +181,11 @@ namespace GlassHopper.Components
             catch (Exception ex)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Exception: " + ex.Message);
+                if (_folder != null)
+                {
+                    _folder = null;
+                    return true;
+                }
             }
 
             return false;

@@ -133,7 +133,7 @@ namespace GlassHopper.Components
                     Message = "Operation Failer";
                 }
 
-                ExpireSolution(true);
+                DA.SetData(0, (!AuthComponentBase.IsAuthenticated()).ToString());
             }
         }
 
