@@ -112,7 +112,7 @@ namespace GlassHopper.Components
             int index = 0;
             if (!DA.GetData(0, ref index))
                 return;
-            if (index < _materials.Length)
+            if (index >= 0 && index < _materials.Length)
             {
                 DA.SetData(0, new GH_ObjectWrapper(_materials[index]));
             }

@@ -39,6 +39,7 @@ namespace GlassHopper.Components
         private AuthComponentBase.OnAuthCallback _solveCallback;
         private bool isRunning = false;
         private bool runAgain = false;
+        private readonly object runLock = new object();
         #endregion
 
         #region Constructor
@@ -178,6 +179,7 @@ namespace GlassHopper.Components
 
             _makeGlassJobCallback = () =>
             {
+                lock (runLock)
                 if (!isRunning)
                 {
                     isRunning = true;
@@ -214,11 +216,14 @@ namespace GlassHopper.Components
                         }
                         finally
                         {
-                            isRunning = false;
-                            if (runAgain)
+                            lock (runLock)
                             {
-                                runAgain = false;
-                                _makeGlassJobCallback();
+                                isRunning = false;
+                                if (runAgain)
+                                {
+                                    runAgain = false;
+                                    _makeGlassJobCallback();
+                                }
                             }
                         }
                     });

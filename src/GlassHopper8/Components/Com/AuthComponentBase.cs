@@ -182,6 +182,7 @@ namespace GlassHopper.Attributes
             _orgMenu.Closed += (s, e) =>
             {
                 canvas.ViewportChanged -= Canvas_ZoomOrPanChanged;
+                ((ContextMenuStrip)s).Dispose();
                 _orgMenu = null;
             };
         }
