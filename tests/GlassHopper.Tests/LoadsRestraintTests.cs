@@ -44,6 +44,8 @@ namespace GlassHopper.Tests
             var small = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), 40.0);
             var big = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(3000, 3000));
             var hole = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), null, new Point3d(500, 1000, 0), 50.0);
+            // an internal edge 300 mm above the pane: its cutter does not reach the pane, nothing is split
+            var edgeOff = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), null, null, null, null, new LineCurve(new Point3d(0, 1000, 300), new Point3d(1000, 1000, 300)));
             var noSurface = doc.Add(new QuadMeshRhinoComponent());
             noSurface.Params.Input[0].SetPersistentData(new object[] { null }); // a null item, e.g. from a failed upstream component
             doc.Solve();
@@ -52,6 +54,8 @@ namespace GlassHopper.Tests
             var m = mesh.Out<Mesh>(0);
             Assert.Equal((231, 200, 0), (m.Vertices.Count, m.Faces.Count, m.Faces.Count(f => f.IsTriangle)));
             Assert.Empty(mesh.Errors());
+            Assert.Empty(edgeOff.Errors());
+            Assert.Equal(231, edgeOff.Out<Mesh>(0).Vertices.Count);
             Assert.Equal("Wrong face size, 40 [mm] less than minor value 50 [mm]", Assert.Single(small.Errors()));
             // the free plan: at most 6e6 mm² and no holes
             Assert.Equal("Analysis limits. The maximum area has been exceeded, 9000000 [mm²] greater than 6000000 [mm²].", Assert.Single(big.Errors()));
@@ -72,11 +76,15 @@ namespace GlassHopper.Tests
                 var doc = LoadsTests.Doc();
                 doc.SignIn();
                 var holed = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(), null, new Point3d(500, 1000, 0), 150.0);
+                // a 200 x 200 pane lies wholly inside the sphere r + 2 x face size around its hole
+                var smallHoled = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(200, 200), null, new Point3d(100, 100, 0), 20.0);
                 doc.Solve();
                 doc.WaitIdle(30000, 300);
                 var h = holed.Out<Mesh>(0);
                 Assert.Equal((230, 196), (h.Vertices.Count, h.Faces.Count));
                 Assert.All(h.Vertices, v => Assert.True(new Point3d(v.X, v.Y, 0).DistanceTo(new Point3d(500, 1000, 0)) > 149));
+                Assert.Empty(smallHoled.Errors());
+                Assert.All(smallHoled.Out<Mesh>(0).Vertices, v => Assert.True(new Point3d(v.X, v.Y, 0).DistanceTo(new Point3d(100, 100, 0)) > 19));
             }
             finally { Plan("null"); }
         }

@@ -194,7 +194,7 @@ namespace GlassHopper.Components
 
                 List<Brep> cutWithoutHole = new List<Brep>();
 
-                Brep[] tmpSplit = newBrep.Split(cb1, 0.001);
+                Brep[] tmpSplit = newBrep.Split(cb1, 0.001).DefaultIfEmpty(newBrep).ToArray(); // no split: the whole brep lies inside cb1
 
 
                 for (int j = 0; j < tmpSplit.Length; j++)
@@ -249,7 +249,7 @@ namespace GlassHopper.Components
             //cut
             if(holesOtherCut.Count > 0)
             {
-                Brep[] jT = Brep.JoinBreps(newBrep.Split(holesOtherCut, 0.001), 0.1);
+                Brep[] jT = Brep.JoinBreps(newBrep.Split(holesOtherCut, 0.001).DefaultIfEmpty(newBrep), 0.1);
                 if (jT.Length > 1)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Strange split during areas computation");
@@ -372,7 +372,7 @@ namespace GlassHopper.Components
                 }
                 if (hol.Count > 0)
                 {
-                    Brep[] jT = Brep.JoinBreps(newBrep.Split(hol, dirZ, true, 0.001), 0.1);
+                    Brep[] jT = Brep.JoinBreps(newBrep.Split(hol, dirZ, true, 0.001).DefaultIfEmpty(newBrep), 0.1);
                     if (jT.Length > 1)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Strange split during points computation");
