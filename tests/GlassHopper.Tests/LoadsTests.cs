@@ -97,6 +97,13 @@ namespace GlassHopper.Tests
             normal = doc.Add(new LoadConcentratedComponent(), Pane(40, 80), new Point3d(20, 40, 0), 200.0, null, 4.0, 4.0);
             doc.Solve();
             Assert.Equal(0.0861845, normal.Out<NormalAreaLoad>(0).Pressure, 7);
+
+            // metres: 1 kN on 0.1 x 0.1 m, the point 3 cm off the pane
+            doc = Doc(0, UnitSystem.Meters);
+            normal = doc.Add(new LoadConcentratedComponent(), Pane(1, 2), new Point3d(0.5, 1, 0.03), 1.0, null, 0.1, 0.1);
+            doc.Solve();
+            Assert.Empty(normal.Errors());
+            Assert.Equal(0.1, normal.Out<NormalAreaLoad>(0).Pressure, 12);
         }
 
         [Theory]
