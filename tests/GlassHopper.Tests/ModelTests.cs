@@ -67,6 +67,8 @@ namespace GlassHopper.Tests
             Assert.Equal(9e-6, g.AlfaThermalExpansion, 12);
             Assert.Equal(1.8e-4, pvb.Out<InterlayerMaterial>(0).AlfaThermalExpansion, 12);
             Assert.Equal(1.8e-3, air.Out<AirMaterial>(0).AlfaThermalExpansion, 12);
+            // displacements in inches, as lengths
+            Assert.Equal(25.4, UnitsComponent.ConvertFromUI(1, UnitsComponent.UnitsKinds.Displacement, UnitsComponent.UnitsSystems.Imperial), 12);
         }
 
         // Standards: EN16612 carries its inputs and the fixed psi factors; the ASTM ones give their own standard.

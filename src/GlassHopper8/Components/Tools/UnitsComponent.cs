@@ -204,7 +204,7 @@ namespace GlassHopper.Components
                 case UnitsKinds.Displacement:
                     if (system == UnitsSystems.Metric) return value;
                     else if (system == UnitsSystems.Imperial) return UnitsConvert.Convert(value,
-                        UnitsConvert.LengthUnits.yd, UnitsConvert.LengthUnits.mm, 1);
+                        UnitsConvert.LengthUnits.inch, UnitsConvert.LengthUnits.mm, 1);
                     break;
                 case UnitsKinds.Density:
                     if (system == UnitsSystems.Metric) // kg * 10^-6 to t * 10^-9
