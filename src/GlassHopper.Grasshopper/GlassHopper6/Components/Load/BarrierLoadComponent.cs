@@ -126,7 +126,7 @@ namespace GlassHopper.Components
                         }
                         else
                         {
-                            var divs = subc.DivideByCount((int)(crv.GetLength() * cf), true);
+                            var divs = subc.DivideByCount(Math.Max(1, (int)(subc.GetLength() * cf)), true);
                             foreach (var div in divs)
                             {
                                 var pt = subc.PointAt(div);
@@ -138,7 +138,7 @@ namespace GlassHopper.Components
                 }
                 else
                 {
-                    var divs = crv.DivideByCount((int)(crv.GetLength() * cf), true);
+                    var divs = crv.DivideByCount(Math.Max(1, (int)(crv.GetLength() * cf)), true);
 
                     foreach (var div in divs)
                     {
