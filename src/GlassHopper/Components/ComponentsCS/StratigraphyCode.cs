@@ -80,7 +80,7 @@ namespace GlassHopper.Components
                     if(_glassesSplit.Length == 1)
                     {
                         double _t;
-                        if(!double.TryParse(_glassesSplit[0], out _t)){
+                        if(!double.TryParse(_glassesSplit[0], out _t) || _t <= 0){
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid thichness value for monolithic glass: " + _glassesSplit[0]);
                             return;
                         }
