@@ -85,6 +85,11 @@ namespace GlassHopper.Tests
                 Assert.All(h.Vertices, v => Assert.True(new Point3d(v.X, v.Y, 0).DistanceTo(new Point3d(500, 1000, 0)) > 149));
                 Assert.Empty(smallHoled.Errors());
                 Assert.All(smallHoled.Out<Mesh>(0).Vertices, v => Assert.True(new Point3d(v.X, v.Y, 0).DistanceTo(new Point3d(100, 100, 0)) > 19));
+                // in metres a hole r = 0.05 at the node drops no quad (centres 0.0707 away), as r = 50 in millimetres
+                doc = LoadsTests.Doc(0, UnitSystem.Meters);
+                var metres = doc.Add(new QuadMeshRhinoComponent(), LoadsTests.Pane(1, 2), 0.1, new Point3d(0.5, 1, 0), 0.05);
+                doc.Solve();
+                Assert.Equal((231, 200), (metres.Out<Mesh>(0).Vertices.Count, metres.Out<Mesh>(0).Faces.Count));
             }
             finally { Plan("null"); }
         }

@@ -184,6 +184,7 @@ namespace GlassHopper.Components
 
 
             List<Brep> holesOtherCut = new List<Brep>();
+            double onCentre = Galreren.Utilities.Units.UnitsConvert.Convert(0.1, Galreren.Utilities.Units.UnitsConvert.LengthUnits.mm, UnitsComponent.CurrentDocumentLength()); // 0.1 mm, below the least radius
 
 
             for (int i = 0; i < centralPoints.Count; i++)
@@ -200,14 +201,14 @@ namespace GlassHopper.Components
                 for (int j = 0; j < tmpSplit.Length; j++)
                 {
                     Point3d cp = tmpSplit[j].ClosestPoint(centralPoints[i]);
-                    if (cp.DistanceTo(centralPoints[i]) < 0.1)
+                    if (cp.DistanceTo(centralPoints[i]) < onCentre)
                     {
                         Brep[] tmpSplit2 = tmpSplit[j].Split(cb, 0.001);
                         List<Brep> tmpSplit2L = new List<Brep>();
                         for (int k = 0; k < tmpSplit2.Length; k++)
                         {
                             cp = tmpSplit2[k].ClosestPoint(centralPoints[i]);
-                            if (cp.DistanceTo(centralPoints[i]) >= 0.1)
+                            if (cp.DistanceTo(centralPoints[i]) >= onCentre)
                             {
                                 tmpSplit2L.Add(tmpSplit2[k]);
                             }
