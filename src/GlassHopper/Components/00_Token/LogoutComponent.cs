@@ -109,20 +109,23 @@ namespace GlassHopper.Components
 
                     AuthComponentBase.ClearAuthAccount();
 
-                    foreach (var comp in _lockedDocument.Objects.OfType<OrganizationFoldersComponent>())
+                    _lockedDocument.ScheduleSolution(1, doc =>
                     {
-                        comp.ExpireSolution(true);
-                    }
+                        foreach (var comp in doc.Objects.OfType<OrganizationFoldersComponent>())
+                        {
+                            comp.ExpireSolution(false);
+                        }
 
-                    foreach (var comp in _lockedDocument.Objects.OfType<PathToOrganizationFolderComponent>())
-                    {
-                        comp.ExpireSolution(true);
-                    }
+                        foreach (var comp in doc.Objects.OfType<PathToOrganizationFolderComponent>())
+                        {
+                            comp.ExpireSolution(false);
+                        }
 
-                    foreach (var comp in _lockedDocument.Objects.OfType<AuthComponentBase>())
-                    {
-                        comp.ExpireSolution(true);
-                    }
+                        foreach (var comp in doc.Objects.OfType<AuthComponentBase>())
+                        {
+                            comp.ExpireSolution(false);
+                        }
+                    });
 
                     Message = "Logged Out";
                 }

@@ -14,6 +14,7 @@ namespace Grasshopper.Kernel
         private readonly List<IGH_DocumentObject> _objects = new();
         private readonly object _sync = new();
         private bool _solving, _pending;
+        private int _scheduled;
         private DateTime _lastSolutionEnd = DateTime.MinValue;
 
         public string FilePath { get; set; }
@@ -99,6 +100,20 @@ namespace Grasshopper.Kernel
             SolutionEnd?.Invoke(this, EventArgs.Empty);
         }
 
+        public delegate void GH_ScheduleDelegate(GH_Document doc);
+
+        /// <summary>After the delay (ms), outside any solution: runs the callback, then a solution.</summary>
+        public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
+        {
+            lock (_sync) _scheduled++;
+            Task.Delay(delay).ContinueWith(_ =>
+            {
+                callback?.Invoke(this);
+                NewSolution(false);
+                lock (_sync) { _scheduled--; Monitor.PulseAll(_sync); }
+            });
+        }
+
         private void SolveExpired()
         {
             foreach (var obj in SolutionOrder())
@@ -128,7 +143,7 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>
-        /// Waits until no solution is running or pending and none has ended for quietMilliseconds
+        /// Waits until no solution is running, pending or scheduled and none has ended for quietMilliseconds
         /// (use a quiet time to outlast components that re-expire themselves from async work). False on timeout.
         /// Do not call it from inside a solution.
         /// </summary>
@@ -140,9 +155,9 @@ namespace Grasshopper.Kernel
                 {
                     var now = DateTime.UtcNow;
                     var quietUntil = _lastSolutionEnd == DateTime.MinValue ? now : _lastSolutionEnd.AddMilliseconds(quietMilliseconds);
-                    if (!_solving && !_pending && now >= quietUntil) return true;
+                    if (!_solving && !_pending && _scheduled == 0 && now >= quietUntil) return true;
                     if (now >= deadline) return false;
-                    var until = _solving || _pending || quietUntil > deadline ? deadline : quietUntil;
+                    var until = _solving || _pending || _scheduled > 0 || quietUntil > deadline ? deadline : quietUntil;
                     Monitor.Wait(_sync, until - now);
                 }
         }
