@@ -734,6 +734,7 @@ namespace GlassHopper.Components
                     _responseStatus = 0;
                     _responseMessage = "Exception: " + e.Message;
                     _status = ExecutionStatus.READY;
+                    Message = "";
                     ExpireSolution(true);
                 }
                 return;
