@@ -38,7 +38,7 @@ namespace GlassHopper.Components
 
         protected bool _run;
 
-        protected AuthComponentBase() : base("Auth", "A", "Authenticate to the GlassHopper web services: with email and password, or with the desktop app when they are empty", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[0])
+        protected AuthComponentBase() : base("Auth", "A", "Authenticate to the GlassHopper web services: with email and password, or with the desktop app when they are empty", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STARTUP])
         {
         }
 

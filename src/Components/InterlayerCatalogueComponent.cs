@@ -22,7 +22,7 @@ namespace GlassHopper.Components
         private OnAuthCallback _getMaterialsCallback;
 
         public InterlayerCatalogueComponent()
-          : base("Interlayer Catalogue", "I", "Creates an interlayer material from catalogue", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[2])
+          : base("Interlayer Catalogue", "I", "Creates an interlayer material from catalogue", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
         {
         }
 

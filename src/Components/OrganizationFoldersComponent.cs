@@ -14,7 +14,7 @@ namespace GlassHopper.Components
         private List<OrganizationFolderReference> _folders = new List<OrganizationFolderReference>();
         private AuthComponentBase.OnAuthCallback _getFoldersCallback;
 
-        public OrganizationFoldersComponent() : base("Organization Folders", "OF", "Lists the folders of the current user's organization workspace, with their paths", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7])
+        public OrganizationFoldersComponent() : base("Organization Folders", "OF", "Lists the folders of the current user's organization workspace, with their paths", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS])
         {
         }
 

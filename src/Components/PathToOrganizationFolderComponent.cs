@@ -27,7 +27,7 @@ namespace GlassHopper.Components
                 ExpireSolution(true);
         }
 
-        public PathToOrganizationFolderComponent() : base("Path To Organization Folder", "PTF", "Returns the folder specified by the path given as input, searching it in the current user's organization workspace", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7])
+        public PathToOrganizationFolderComponent() : base("Path To Organization Folder", "PTF", "Returns the folder specified by the path given as input, searching it in the current user's organization workspace", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS])
         {
         }
 

@@ -21,7 +21,7 @@ namespace GlassHopper.Components
 
         private static SiliconeMaterial[] _siliconeMaterialsFromServer = Array.Empty<SiliconeMaterial>();
 
-        public StructuralSiliconesCatalougueComponent() : base("Silicone Materials Catalogue", "SM", "Returns an elasticity module of the selected silicone material from catalogue", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[6])
+        public StructuralSiliconesCatalougueComponent() : base("Silicone Materials Catalogue", "SM", "Returns an elasticity module of the selected silicone material from catalogue", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESTRAINS])
         {
         }
 

@@ -18,7 +18,7 @@ namespace GlassHopper.Components
                 "T",
                 "Test a condition and obtain a visual feedback",
                 "GlassHopper",
-                GlassHopperLoader.CATEGORY_NAMES[8])
+                GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESULTS])
         {
         }
 

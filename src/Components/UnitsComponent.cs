@@ -95,7 +95,7 @@ namespace GlassHopper.Components
           : base("Units", "U",
               "Set the model units of the model. Same units of Rhino File will be used for component input if not otherwise specified.",
               "GlassHopper",
-              GlassHopperLoader.CATEGORY_NAMES[0])
+              GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STARTUP])
         {
         }
 

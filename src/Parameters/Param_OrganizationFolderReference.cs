@@ -5,7 +5,7 @@ namespace GlassHopper.Parameters
 {
     public class Param_OrganizationFolderReference : GH_Param<GH_OrganizationFolderReference>
     {
-        public Param_OrganizationFolderReference() : base("Organization Folder", "OF", "Reference to an organization folder", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7], GH_ParamAccess.item)
+        public Param_OrganizationFolderReference() : base("Organization Folder", "OF", "Reference to an organization folder", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS], GH_ParamAccess.item)
         {
         }
 
