@@ -74,9 +74,9 @@ namespace GlassHopper.Components
             if (doc == null)
                 return;
 
-            var linkedParam = doc.Objects.OfType<UnitsComponent>().Count();
+            var instanceCount = doc.Objects.OfType<UnitsComponent>().Count();
 
-            if (linkedParam > 1)
+            if (instanceCount > 1)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Warning: More than one instance of this component exists." +
                     " It is recommended to use only one instance per document to avoid unexpected behavior.");
@@ -125,14 +125,14 @@ namespace GlassHopper.Components
             CheckInstanceCount();
             _systemOfUnits = (UnitsSystems)unitsSystem;
 
-            bool shoWarning = false;
+            bool showWarning = false;
             UnitsConvert.LengthUnits docLength = CurrentDocumentLength();
             if (_systemOfUnits == UnitsSystems.Metric)
             {
                 if (docLength == UnitsConvert.LengthUnits.inch ||
                     docLength == UnitsConvert.LengthUnits.ft)
                 {
-                    shoWarning = true;
+                    showWarning = true;
                 }
             }
             else if (_systemOfUnits == UnitsSystems.Imperial)
@@ -140,10 +140,10 @@ namespace GlassHopper.Components
                 if (docLength != UnitsConvert.LengthUnits.inch &&
                     docLength != UnitsConvert.LengthUnits.ft)
                 {
-                    shoWarning = true;
+                    showWarning = true;
                 }
             }
-            if (shoWarning)
+            if (showWarning)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "There is a mismatch between Rhino document units and choosen units");
             }
