@@ -61,10 +61,10 @@ namespace GlassHopper.Components
 
         public override void ExpireSolution(bool recompute)
         {
-            Param_Integer _p = Params.Input[0] as Param_Integer;
-            _p.ClearNamedValues();
+            Param_Integer paramMaterial = Params.Input[0] as Param_Integer;
+            paramMaterial.ClearNamedValues();
             for (int i = 0; i < _siliconeMaterials.Length; i++)
-                _p.AddNamedValue(_siliconeMaterials[i].Name, i);
+                paramMaterial.AddNamedValue(_siliconeMaterials[i].Name, i);
             Params.OnParametersChanged();
             base.ExpireSolution(recompute);
         }
@@ -88,10 +88,10 @@ namespace GlassHopper.Components
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddIntegerParameter("Silicone Material", "SM", "Select catalogue silicone material", GH_ParamAccess.item, 0);
-            Param_Integer _p = pManager[0] as Param_Integer;
-            _p.ClearNamedValues();
+            Param_Integer paramMaterial = pManager[0] as Param_Integer;
+            paramMaterial.ClearNamedValues();
             for (int i = 0; i < _siliconeMaterials.Length; i++)
-                _p.AddNamedValue(_siliconeMaterials[i].Name, i);
+                paramMaterial.AddNamedValue(_siliconeMaterials[i].Name, i);
         }
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
