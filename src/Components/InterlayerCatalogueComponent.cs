@@ -38,7 +38,7 @@ namespace GlassHopper.Components
 
                 if (responseStatus < 200 || responseStatus > 299)
                 {
-                    Message = responseBody.ToString();
+                    Message = responseBody;
                     return;
                 }
 
