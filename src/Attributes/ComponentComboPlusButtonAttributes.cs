@@ -39,13 +39,12 @@ namespace GlassHopper.Attributes
         private static float MeasureGhTextWidth(string text)
         {
             // Use GH-specific font
-            var fontRenderer = GH_FontServer.Standard;
+            var font = GH_FontServer.Standard;
             var size = System.Windows.Forms.TextRenderer.MeasureText(
-                text, fontRenderer, new Size(int.MaxValue, int.MaxValue), 
+                text, font, new Size(int.MaxValue, int.MaxValue), 
                 System.Windows.Forms.TextFormatFlags.NoPadding | TextFormatFlags.SingleLine
             );
-            float sizeH = size.Width;
-            return sizeH;
+            return size.Width;
         }
 
         protected override void Layout()
@@ -150,7 +149,7 @@ namespace GlassHopper.Attributes
             return base.RespondToMouseDown(sender, e);
         }
 
-        private void ShowOrganizationMenu(GH_Canvas canvas, GH_CanvasMouseEvent a)
+        private void ShowOrganizationMenu(GH_Canvas canvas, GH_CanvasMouseEvent mouseEvent)
         {
             _orgMenu?.Close();
             // Build menu BEFORE showing it
