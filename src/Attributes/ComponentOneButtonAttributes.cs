@@ -40,14 +40,14 @@ namespace GlassHopper.Attributes
         {
             base.Layout();
 
-            RectangleF buttonBounds = Bounds;
-            buttonBounds.Height += 22;
+            RectangleF bounds = Bounds;
+            bounds.Height += 22;
 
-            RectangleF buttonTextBounds = buttonBounds;
+            RectangleF buttonTextBounds = bounds;
             buttonTextBounds.Y = buttonTextBounds.Bottom - 22;
             buttonTextBounds.Height = 22;
             buttonTextBounds.Inflate(-2, -2);
-            Bounds = buttonBounds;
+            Bounds = bounds;
             ButtonBounds = buttonTextBounds;
         }
 
