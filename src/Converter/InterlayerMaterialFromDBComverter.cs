@@ -82,10 +82,10 @@ namespace GlassHopper.Converter
 
             var durations = new List<InterlayerMaterial.LoadDurationModules>();
             var module = new InterlayerMaterial.LoadDurationModules();
-            var exitLoop = false;
-            while (reader.TokenType != JsonToken.EndArray || exitLoop)
+            var innerArrayEnded = false;
+            while (reader.TokenType != JsonToken.EndArray || innerArrayEnded)
             {
-                exitLoop = false;
+                innerArrayEnded = false;
                 reader.Read();
                 switch (reader.TokenType)
                 {
@@ -129,12 +129,12 @@ namespace GlassHopper.Converter
                                     }
 
                                     module.AddTemperatures(temperatures.ToArray(), moduli.ToArray());
-                                    exitLoop = true;
+                                    innerArrayEnded = true;
                                     break;
                                 }
                             default:
                                 reader.Skip();
-                                exitLoop = true; // a skipped array ends on its own end-array
+                                innerArrayEnded = true; // a skipped array ends on its own end-array
                                 break;
                         }
 
