@@ -100,13 +100,13 @@ namespace GlassHopper.Components
                 return;
             }
 
-            double fromMmMultiplier = Galreren.Utilities.Units.UnitsConvert.Convert(
+            double toMmMultiplier = Galreren.Utilities.Units.UnitsConvert.Convert(
                 1,
                 UnitsComponent.CurrentDocumentLength(),
                 Galreren.Utilities.Units.UnitsConvert.LengthUnits.Millimeters);
 
-            double heightMillimeter = height * fromMmMultiplier;
-            double widthMillimeter = width * fromMmMultiplier;
+            double heightMillimeter = height * toMmMultiplier;
+            double widthMillimeter = width * toMmMultiplier;
 
             if (heightMillimeter < 50)
             {
@@ -128,7 +128,7 @@ namespace GlassHopper.Components
                     point,
                     out point,
                     out _, out _, out _,
-                    heightMillimeter * widthMillimeter / fromMmMultiplier, // the reach it has in millimetres, whatever the document unit
+                    heightMillimeter * widthMillimeter / toMmMultiplier, // the reach it has in millimetres, whatever the document unit
                     out orientation))
                 {
                     this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Unable to find the point on the glass.");
@@ -142,7 +142,7 @@ namespace GlassHopper.Components
                     point,
                     out _,
                     out _, out _, out _,
-                    heightMillimeter * widthMillimeter / fromMmMultiplier,
+                    heightMillimeter * widthMillimeter / toMmMultiplier,
                     out Vector3d normal) || normal * orientation <= 0)
                 {
                     this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The orientation must be consistent with the glass normal (orientation•normal > 0). You have to use the Value parameter to change the side to which the force is applied.");
@@ -216,7 +216,7 @@ namespace GlassHopper.Components
                         }
                         else
                         {
-                            foreach (double t in curve.DivideByCount((int)(curve.GetLength() * fromMmMultiplier), true))
+                            foreach (double t in curve.DivideByCount((int)(curve.GetLength() * toMmMultiplier), true))
                             {
                                 var pt = curve.PointAt(t);
                                 geomPoints.Add(pt);
@@ -227,7 +227,7 @@ namespace GlassHopper.Components
                 }
                 else
                 {
-                    foreach (double t in c.DivideByCount((int)(c.GetLength() * fromMmMultiplier), true))
+                    foreach (double t in c.DivideByCount((int)(c.GetLength() * toMmMultiplier), true))
                     {
                         var pt = c.PointAt(t);
                         geomPoints.Add(pt);
