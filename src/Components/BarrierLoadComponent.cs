@@ -55,7 +55,7 @@ namespace GlassHopper.Components
             int loadCaseIndex = 1;
 
             int sampling = 50;
-            double deltaHeight = Galreren.Utilities.Units.UnitsConvert.Convert((double)sampling, UnitsConvert.LengthUnits.mm, UnitsComponent.CurrentDocumentLength());
+            double deltaHeight = Galreren.Utilities.Units.UnitsConvert.Convert(sampling, UnitsConvert.LengthUnits.mm, UnitsComponent.CurrentDocumentLength());
 
             var orientation = Vector3d.Zero;
 
