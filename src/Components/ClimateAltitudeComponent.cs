@@ -33,13 +33,13 @@ namespace GlassHopper.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            double inAlt = 0;
+            double minAlt = 0;
             double maxAlt = 0;
             double proAlt = 0;
             double duration = 0;
 
-            if (DA.GetData(0, ref inAlt))
-                inAlt = UnitsComponent.ConvertFromUI(inAlt, UnitsComponent.UnitsKinds.Altitude, UnitsComponent.GetCurrentSystem());
+            if (DA.GetData(0, ref minAlt))
+                minAlt = UnitsComponent.ConvertFromUI(minAlt, UnitsComponent.UnitsKinds.Altitude, UnitsComponent.GetCurrentSystem());
 
             if (DA.GetData(1, ref maxAlt))
                 maxAlt = UnitsComponent.ConvertFromUI(maxAlt, UnitsComponent.UnitsKinds.Altitude, UnitsComponent.GetCurrentSystem());
@@ -54,23 +54,23 @@ namespace GlassHopper.Components
                 duration = ConstValues.DurationLimit50Years;
             }
 
-            double dAltSum = inAlt - proAlt;
-            double dAltWin = maxAlt - proAlt;
+            double dAltWin = minAlt - proAlt;
+            double dAltSum = maxAlt - proAlt;
 
-            var balist = new List<GH_ObjectWrapper>();
+            var loads = new List<GH_ObjectWrapper>();
 
-            if (dAltWin != 0)
-            {
-                var loadCase = new ClimateLoadCase("Altitude Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Altitude) { LoadDuration = duration };
-                balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, maxAlt, proAlt)));
-            }
             if (dAltSum != 0)
             {
+                var loadCase = new ClimateLoadCase("Altitude Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Altitude) { LoadDuration = duration };
+                loads.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, maxAlt, proAlt)));
+            }
+            if (dAltWin != 0)
+            {
                 var loadCase = new ClimateLoadCase("Altitude Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.Altitude) { LoadDuration = duration };
-                balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, inAlt, proAlt)));
+                loads.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, minAlt, proAlt)));
             }
 
-            DA.SetDataList(0, balist);
+            DA.SetDataList(0, loads);
         }
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
