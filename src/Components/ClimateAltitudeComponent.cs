@@ -23,7 +23,7 @@ namespace GlassHopper.Components
             pManager.AddNumberParameter("Minimum Altitude", "IA", "Minimum altitude for glass position (m - ft)", GH_ParamAccess.item, 0);
             pManager.AddNumberParameter("Maximum Altitude", "AA", "Maximum altitude for glass position (m - ft)", GH_ParamAccess.item, 0);
             pManager.AddNumberParameter("Production Altitude", "PA", "Production altitude (m - ft)", GH_ParamAccess.item, 0);
-            pManager.AddNumberParameter("Duration", "D", "Load duration (Seconds s)", GH_ParamAccess.item, 1.5768e+9);
+            pManager.AddNumberParameter("Duration", "D", "Load duration (Seconds s)", GH_ParamAccess.item, ConstValues.DurationLimit50Years);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
