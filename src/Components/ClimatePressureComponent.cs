@@ -54,23 +54,23 @@ namespace GlassHopper.Components
                 duration = ConstValues.DurationLimit50Years;
             }
 
-            double dPresSum = winP - proP;
-            double dPresWin = sumP - proP;
+            double dPresWin = winP - proP;
+            double dPresSum = sumP - proP;
 
-            var balist = new List<GH_ObjectWrapper>();
+            var loads = new List<GH_ObjectWrapper>();
 
-            if (dPresWin != 0)
-            {
-                var loadCase = new ClimateLoadCase("Pressure Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.AtmosphericPressure) { LoadDuration = duration };
-                balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, sumP, proP)));
-            }
             if (dPresSum != 0)
             {
+                var loadCase = new ClimateLoadCase("Pressure Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.AtmosphericPressure) { LoadDuration = duration };
+                loads.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, sumP, proP)));
+            }
+            if (dPresWin != 0)
+            {
                 var loadCase = new ClimateLoadCase("Pressure Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.AtmosphericPressure) { LoadDuration = duration };
-                balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, winP, proP)));
+                loads.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, winP, proP)));
             }
 
-            DA.SetDataList(0, balist);
+            DA.SetDataList(0, loads);
         }
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
