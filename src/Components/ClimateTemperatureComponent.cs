@@ -49,17 +49,14 @@ namespace GlassHopper.Components
                 duration = ConstValues.DurationLimit50Years;
             }
 
-            double tempWin = tWin;
-            double tempSum = tSum;
-
             var balist = new List<GH_ObjectWrapper>();
 
-            if (tempSum != 0)
+            if (tSum != 0)
             {
                 var loadCase = new ClimateLoadCase("Temperature Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Temperature) { LoadDuration = duration };
                 balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, tSum, 0)));
             }
-            if (tempWin != 0)
+            if (tWin != 0)
             {
                 var loadCase = new ClimateLoadCase("Temperature Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.Temperature) { LoadDuration = duration };
                 balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, tWin, 0)));
