@@ -49,20 +49,20 @@ namespace GlassHopper.Components
                 duration = ConstValues.DurationLimit50Years;
             }
 
-            var balist = new List<GH_ObjectWrapper>();
+            var loads = new List<GH_ObjectWrapper>();
 
             if (tSum != 0)
             {
                 var loadCase = new ClimateLoadCase("Temperature Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Temperature) { LoadDuration = duration };
-                balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, tSum, 0)));
+                loads.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, tSum, 0)));
             }
             if (tWin != 0)
             {
                 var loadCase = new ClimateLoadCase("Temperature Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.Temperature) { LoadDuration = duration };
-                balist.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, tWin, 0)));
+                loads.Add(new GH_ObjectWrapper(new ClimateLoad(loadCase, tWin, 0)));
             }
 
-            DA.SetDataList(0, balist);
+            DA.SetDataList(0, loads);
         }
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
