@@ -30,14 +30,14 @@ namespace GlassHopper.Components
                 tTypeThicknesses.AddNamedValue("Minimum EU", (int)TypeOfThicknesses.MinimumEU);
                 tTypeThicknesses.AddNamedValue("Minimum USA", (int)TypeOfThicknesses.MinimumUSA);
             }
-            var colormap = pManager.AddIntegerParameter("ColorMap", "C", "Color Map to use", GH_ParamAccess.item, 0);
+            var colormap = pManager.AddIntegerParameter("ColorMap", "C", "Color Map to use", GH_ParamAccess.item, (int)MeshColorMapComponent.ColorMapTheme.Viridis);
             if (pManager[colormap] is Param_Integer colormapthemes)
             {
-                colormapthemes.AddNamedValue("Viridis", 0);
-                colormapthemes.AddNamedValue("Inferno", 1);
-                colormapthemes.AddNamedValue("Magma", 2);
-                colormapthemes.AddNamedValue("Plasma", 3);
-                colormapthemes.AddNamedValue("Rainbow", 4);
+                colormapthemes.AddNamedValue("Viridis", (int)MeshColorMapComponent.ColorMapTheme.Viridis);
+                colormapthemes.AddNamedValue("Inferno", (int)MeshColorMapComponent.ColorMapTheme.Inferno);
+                colormapthemes.AddNamedValue("Magma", (int)MeshColorMapComponent.ColorMapTheme.Magma);
+                colormapthemes.AddNamedValue("Plasma", (int)MeshColorMapComponent.ColorMapTheme.Plasma);
+                colormapthemes.AddNamedValue("Rainbow", (int)MeshColorMapComponent.ColorMapTheme.Rainbow);
             }
             var deflectionLimit = pManager.AddNumberParameter("Deflection limit", "D",
                 "Absolute value of the maximum allowable displacement", GH_ParamAccess.item, 20.0);
