@@ -5,7 +5,6 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Galreren.Utilities.Units;
 using GlassHopper.Definitions;
-using Bitmap = GlassHopper.Resources.Resources;
 
 namespace GlassHopper.Components
 {
@@ -85,7 +84,7 @@ namespace GlassHopper.Components
         }
 
         public override GH_Exposure Exposure => GH_Exposure.primary;
-        protected override System.Drawing.Bitmap Icon => Bitmap.OptionsIcon;
+        protected override System.Drawing.Bitmap Icon => Resources.Resources.OptionsIcon;
         public override Guid ComponentGuid => new Guid("{295ae9ce-7801-4efb-9ce9-5081240c300c}");
     }
     #endregion
