@@ -188,8 +188,8 @@ namespace GlassHopper.Components
                 ReferenceLoopHandling = ReferenceLoopHandling.Serialize
             };
 
-            var serializezValue = JsonConvert.SerializeObject(_combinations, settings);
-            writer.SetString("Combination", serializezValue);
+            var serializedValue = JsonConvert.SerializeObject(_combinations, settings);
+            writer.SetString("Combination", serializedValue);
 
 
             return base.Write(writer);
@@ -203,12 +203,12 @@ namespace GlassHopper.Components
                 ReferenceLoopHandling = ReferenceLoopHandling.Serialize
             };
 
-            var serializezValue = "";
+            var serializedValue = "";
 
-            if (reader.TryGetString("Combination", ref serializezValue))
+            if (reader.TryGetString("Combination", ref serializedValue))
             {
-                EnsureKnownTypes(serializezValue);
-                _combinations = JsonConvert.DeserializeObject<List<GlassCombination>>(serializezValue, settings);
+                EnsureKnownTypes(serializedValue);
+                _combinations = JsonConvert.DeserializeObject<List<GlassCombination>>(serializedValue, settings);
             }
             else
             {
