@@ -120,7 +120,7 @@ namespace GlassHopper.Components
             };
 
 
-            if (SW > 0) comb.AddLoadCaseCoefficient(new LoadCase("Self Weight", LoadCase.LoadCaseTypes.SelfWeigth), SW);
+            if (SW > 0) comb.AddLoadCaseCoefficient(new LoadCase("Self Weight", LoadCase.LoadCaseTypes.SelfWeight), SW);
             if (WP > 0) comb.AddLoadCaseCoefficient(new LoadCase("Wind Pressure", LoadCase.LoadCaseTypes.WindPressure), WP);
             if (WS > 0) comb.AddLoadCaseCoefficient(new LoadCase("Wind Suction", LoadCase.LoadCaseTypes.WindSuction), WS);
             if (SN > 0) comb.AddLoadCaseCoefficient(new LoadCase("Snow", LoadCase.LoadCaseTypes.Snow), SN);
