@@ -78,12 +78,12 @@ namespace GlassHopper.Components
                     if (UnitsComponent.GetCurrentSystem() == UnitsComponent.UnitsSystems.Imperial)
                         pressureUnitsUsage = Galreren.Utilities.Units.UnitsConvert.PressureUnits.PoundForceSquareInch;
 
-                    string separetor = "\t";
+                    string separator = "\t";
 
                     var header = new List<string>() { "Name", "Usage" };
                     header.AddRange(loadCases.Select(c => c.Name));
                     header.AddRange(combs[0].InterlayersShearModulesOverride.Select((d, i) => $"G{i + 1}"));
-                    var headerString = string.Join(separetor, header.ToArray());
+                    var headerString = string.Join(separator, header.ToArray());
 
                     var rows = new List<string>();
                     foreach (var comb in combs)
