@@ -30,7 +30,7 @@ namespace GlassHopper.Components
         public override void CreateAttributes()
         {
             m_attributes = new ComponentOneButtonAttributes(this, "Paste");
-            (m_attributes as ComponentOneButtonAttributes).ButtonPressed += () => cp();
+            (m_attributes as ComponentOneButtonAttributes).ButtonPressed += () => OnPastePressed();
         }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -182,7 +182,7 @@ namespace GlassHopper.Components
         protected override System.Drawing.Bitmap Icon => GlassHopper.Resources.Resources.CombinationsPasteIcon;
         public override Guid ComponentGuid => new Guid("7dfa200c-7f92-4c9a-8bff-640e36073198");
 
-        private void cp()
+        private void OnPastePressed()
         {
             _run = true;
             ExpireSolution(true);
