@@ -155,8 +155,8 @@ namespace GlassHopper.Components
                 TypeNameHandling = TypeNameHandling.Auto,
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
             };
-            string dataBuc = JsonConvert.SerializeObject(_combinations, settings);
-            writer.SetString("Combinations", dataBuc);
+            string serializedValue = JsonConvert.SerializeObject(_combinations, settings);
+            writer.SetString("Combinations", serializedValue);
             return base.Write(writer);
         }
 
@@ -167,11 +167,11 @@ namespace GlassHopper.Components
                 TypeNameHandling = TypeNameHandling.Auto,
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
             };
-            string dataBuc = "";
-            if (reader.TryGetString("Combinations", ref dataBuc))
+            string serializedValue = "";
+            if (reader.TryGetString("Combinations", ref serializedValue))
             {
-                LoadCombinationComponent.EnsureKnownTypes(dataBuc);
-                _combinations = JsonConvert.DeserializeObject<List<GlassCombination>>(dataBuc, settings);
+                LoadCombinationComponent.EnsureKnownTypes(serializedValue);
+                _combinations = JsonConvert.DeserializeObject<List<GlassCombination>>(serializedValue, settings);
             }
             else _combinations = new List<GlassCombination>();
 
