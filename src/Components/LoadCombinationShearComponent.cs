@@ -33,7 +33,7 @@ namespace GlassHopper.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            List<GlassCombination> _combinations = new List<GlassCombination>();
+            List<GlassCombination> combinations = new List<GlassCombination>();
             List <GH_ObjectWrapper> listCombInput = new List<GH_ObjectWrapper>();
 
             if (!DA.GetDataList(0, listCombInput)) return;
@@ -46,9 +46,9 @@ namespace GlassHopper.Components
                     return;
                 }
                 // Clone the comb to avoid modifying the original, keeping its Guid
-                var _comb = comb.Clone() as GlassCombination;
-                _comb.Guid = comb.Guid;
-                _combinations.Add(_comb);
+                var newComb = comb.Clone() as GlassCombination;
+                newComb.Guid = comb.Guid;
+                combinations.Add(newComb);
             }
             GH_ObjectWrapper stratWrapper = new GH_ObjectWrapper();
 
@@ -92,7 +92,7 @@ namespace GlassHopper.Components
                 return;
             }
 
-            foreach (var comb in _combinations)
+            foreach (var comb in combinations)
             {
                 string errorMessage;
                 if (!SetShearOverrides(loads, referenceTemperatures, countInterlayers, materials, comb, out errorMessage))
@@ -101,7 +101,7 @@ namespace GlassHopper.Components
                     return;
                 }
             }
-            DA.SetDataList(0, _combinations.Select(c => new GH_ObjectWrapper(c)).ToList());
+            DA.SetDataList(0, combinations.Select(c => new GH_ObjectWrapper(c)).ToList());
         }
 
         public static void AddShearModules(int countInterlayers, InterlayerMaterial[] materials ,GlassCombination comb, double duration, double temperature)
