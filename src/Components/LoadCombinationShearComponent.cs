@@ -110,8 +110,8 @@ namespace GlassHopper.Components
             for(int l = 0; l < countInterlayers; l++)
             {
                 double interlayerTemperature = temperature; // each interlayer clamps it to its own tables
-                double tmp = materials[l].GetShearModule(duration, ref interlayerTemperature);
-                shearModules[l] = Math.Max(0.01, tmp);
+                double shearModule = materials[l].GetShearModule(duration, ref interlayerTemperature);
+                shearModules[l] = Math.Max(0.01, shearModule);
             }
             comb.InterlayersShearModulesOverride=shearModules;
         }
@@ -122,13 +122,13 @@ namespace GlassHopper.Components
             materials = new InterlayerMaterial[interlayerIndicies.Length];
             for (int i = 0; i < interlayerIndicies.Length; i++)
             {
-                var tmp = stratigraphy[interlayerIndicies[i]].LayerMaterial as InterlayerMaterial;
-                if (tmp == null)
+                var material = stratigraphy[interlayerIndicies[i]].LayerMaterial as InterlayerMaterial;
+                if (material == null)
                 {
                     wrongMaterial = interlayerIndicies[i] + 1;
                     return false;
                 }
-                materials[i] = tmp;
+                materials[i] = material;
             }
             return true;
         }
