@@ -117,15 +117,15 @@ namespace GlassHopper.Components
         }
         public static bool GetInterlayersMaterials(GlassPlateProperty stratigraphy, out InterlayerMaterial[] materials, out int wrongMaterial)
         {
-            int[] interlayerIndicies = stratigraphy.IndicesInterlayers;
+            int[] interlayerIndices = stratigraphy.IndicesInterlayers;
             wrongMaterial = -1;
-            materials = new InterlayerMaterial[interlayerIndicies.Length];
-            for (int i = 0; i < interlayerIndicies.Length; i++)
+            materials = new InterlayerMaterial[interlayerIndices.Length];
+            for (int i = 0; i < interlayerIndices.Length; i++)
             {
-                var material = stratigraphy[interlayerIndicies[i]].LayerMaterial as InterlayerMaterial;
+                var material = stratigraphy[interlayerIndices[i]].LayerMaterial as InterlayerMaterial;
                 if (material == null)
                 {
-                    wrongMaterial = interlayerIndicies[i] + 1;
+                    wrongMaterial = interlayerIndices[i] + 1;
                     return false;
                 }
                 materials[i] = material;
