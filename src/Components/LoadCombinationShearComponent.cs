@@ -111,7 +111,7 @@ namespace GlassHopper.Components
             {
                 double interlayerTemperature = temperature; // each interlayer clamps it to its own tables
                 double shearModule = materials[l].GetShearModule(duration, ref interlayerTemperature);
-                shearModules[l] = Math.Max(0.01, shearModule);
+                shearModules[l] = Math.Max(LoadCombinationComponent.MinimumInterlayerShear, shearModule);
             }
             comb.InterlayersShearModulesOverride=shearModules;
         }
