@@ -132,7 +132,7 @@ namespace GlassHopper.Components
             }
             return true;
         }
-        public static List<Load> GetLoadDurations(List<Galreren.Model.Loads.Load> loads, GlassCombination comb)
+        public static List<Load> GetCombinationLoads(List<Galreren.Model.Loads.Load> loads, GlassCombination comb)
         {
             return comb.Coefficients
                 .Where(c => c.Coefficient != 0)
@@ -158,7 +158,7 @@ namespace GlassHopper.Components
         {
             errorMessage = "";
 
-            var combLoads = GetLoadDurations(loads, combination);
+            var combLoads = GetCombinationLoads(loads, combination);
             if (combLoads.Any(l => l == null))
             {
                 errorMessage = "One or more load cases in combination are missing in the loads.";
