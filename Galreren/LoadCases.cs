@@ -25,7 +25,7 @@ public abstract class LoadCaseBase : ModelObject, IEquatable<LoadCaseBase>
 
 public class LoadCase : LoadCaseBase
 {
-    public enum LoadCaseTypes { SelfWeight, WindPressure, WindSuction, Snow, ConcentratedLoad, Accidental, UserSet, SelfWeigth = SelfWeight }
+    public enum LoadCaseTypes { SelfWeight, WindPressure, WindSuction, Snow, ConcentratedLoad, Accidental, UserSet }
 
     [JsonConstructor]
     LoadCase() { }
