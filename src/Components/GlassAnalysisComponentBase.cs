@@ -127,9 +127,9 @@ namespace GlassHopper.Components
             pManager.AddGenericParameter("Glass Model Reference", "G", "Reference of glass model data in https://apps.galreren.it/", GH_ParamAccess.item);
             var idxSpacer = pManager.AddGenericParameter("Spacers", "SP", "Glazing spacers placed between glass panes in insulating glass units (IGUs)", GH_ParamAccess.list);
             pManager.AddGenericParameter("Reference temperatures", "T", "Reference temperatures used for bonding stiffness calculation", GH_ParamAccess.item);
-            var idxAnalisysOptions = pManager.AddGenericParameter("Analysis options", "O", "The created analysis options", GH_ParamAccess.item);
+            var idxAnalysisOptions = pManager.AddGenericParameter("Analysis options", "O", "The created analysis options", GH_ParamAccess.item);
             pManager[idxSpacer].Optional = true;
-            pManager[idxAnalisysOptions].Optional = true;
+            pManager[idxAnalysisOptions].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -622,15 +622,15 @@ namespace GlassHopper.Components
                     }
                     else
                     {
-                        var AnalysisOptions = ghObject.Value as AnalysisOptions;
-                        if (AnalysisOptions == null)
+                        var analysisOptions = ghObject.Value as AnalysisOptions;
+                        if (analysisOptions == null)
                         {
                             this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong type for analysis options.");
                             _status = ExecutionStatus.IDLE;
                             Message = "";
                             return;
                         }
-                        _glassModelData.AnalysisOptions = AnalysisOptions;
+                        _glassModelData.AnalysisOptions = analysisOptions;
                     }
 
                     //Verify interlayer shear module overrides
@@ -652,8 +652,8 @@ namespace GlassHopper.Components
                             for (int i = 0; i < _glassModelData.Combinations.Count; i++)
                             {
                                 var combination = _glassModelData.Combinations[i];
-                                var überstimmt = combination.InterlayersShearModulesOverride.Length;
-                                if (überstimmt == 0 && countInterlayers > 0)
+                                var shearOverridesCount = combination.InterlayersShearModulesOverride.Length;
+                                if (shearOverridesCount == 0 && countInterlayers > 0)
                                 {
                                     if (!LoadCombinationShearComponent.SetShearOverrides(_glassModelData.Loads, _glassModelData.ReferenceTemperatures,
                                         countInterlayers, interlayersMaterials, combination, out string? message))
@@ -664,7 +664,7 @@ namespace GlassHopper.Components
                                         return;
                                     }
                                 }
-                                else if (überstimmt != 0 && überstimmt != countInterlayers)
+                                else if (shearOverridesCount != 0 && shearOverridesCount != countInterlayers)
                                 {
                                     this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid interlayer shear overrides size, there are {countInterlayers} interlayers.");
                                     _status = ExecutionStatus.IDLE;
@@ -776,12 +776,12 @@ namespace GlassHopper.Components
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            string read = string.Empty;
+            string glassModelJson = string.Empty;
             _glassModelData = new();
-            if (reader.TryGetString("GlassModel", ref read) && read.Length > 0)
+            if (reader.TryGetString("GlassModel", ref glassModelJson) && glassModelJson.Length > 0)
             {
-                LoadCombinationComponent.EnsureKnownTypes(read);
-                _glassModelData = GlassAnalysisInput.FromJson(read);
+                LoadCombinationComponent.EnsureKnownTypes(glassModelJson);
+                _glassModelData = GlassAnalysisInput.FromJson(glassModelJson);
             }
             _analysisJsonResult = reader.GetString("Results");
             if (_analysisJsonResult.Length > 0)
