@@ -319,7 +319,7 @@ namespace GlassHopper.Components
                         Message = "";
                         return;
                     }
-                    _glassModelData.Standard = (Standard)((ModelObject)glassStandard).Clone();
+                    _glassModelData.Standard = (Standard)glassStandard.Clone();
 
                     //stratigraphy
                     if (!DA.GetData(2, ref ghObject))
@@ -344,7 +344,7 @@ namespace GlassHopper.Components
 
                     foreach (GH_Restraint ghRes in ghRestraintList)
                     {
-                        var clonedRestrain = (NodeRestrain)((ModelObject)ghRes.Value).Clone();
+                        var clonedRestrain = (NodeRestrain)ghRes.Value.Clone();
                         if (clonedRestrain == null)
                         {
                             continue;
@@ -353,14 +353,14 @@ namespace GlassHopper.Components
                             clonedRestrain.Point.Position.X * conversionFactor,
                             clonedRestrain.Point.Position.Y * conversionFactor,
                             clonedRestrain.Point.Position.Z * conversionFactor));
-                        ((GeometryRestrain)clonedRestrain).CoordinateSystem = new CoordinateSystem(
+                        clonedRestrain.CoordinateSystem = new CoordinateSystem(
                             new Galreren.Geometry.Point3d(
-                                ((GeometryRestrain)clonedRestrain).CoordinateSystem.Origin.X * conversionFactor,
-                                ((GeometryRestrain)clonedRestrain).CoordinateSystem.Origin.Y * conversionFactor,
-                                ((GeometryRestrain)clonedRestrain).CoordinateSystem.Origin.Z * conversionFactor),
-                            ((GeometryRestrain)clonedRestrain).CoordinateSystem.V1,
-                            ((GeometryRestrain)clonedRestrain).CoordinateSystem.V2,
-                            ((GeometryRestrain)clonedRestrain).CoordinateSystem.V3);
+                                clonedRestrain.CoordinateSystem.Origin.X * conversionFactor,
+                                clonedRestrain.CoordinateSystem.Origin.Y * conversionFactor,
+                                clonedRestrain.CoordinateSystem.Origin.Z * conversionFactor),
+                            clonedRestrain.CoordinateSystem.V1,
+                            clonedRestrain.CoordinateSystem.V2,
+                            clonedRestrain.CoordinateSystem.V3);
                         _glassModelData.Restrains.Add(clonedRestrain);
                     }
 
