@@ -96,7 +96,7 @@ namespace GlassHopper.Components
 
         protected readonly object _lockObj = new object();
         protected ExecutionStatus _status;
-        protected int _responseStatus = 400;
+        protected int _responseStatus = (int)System.Net.HttpStatusCode.BadRequest;
         protected string _responseMessage = "";
         protected string _analysisJsonResult = "";
 
@@ -786,7 +786,7 @@ namespace GlassHopper.Components
             _analysisJsonResult = reader.GetString("Results");
             if (_analysisJsonResult.Length > 0)
             {
-                _responseStatus = 200;
+                _responseStatus = (int)System.Net.HttpStatusCode.OK;
                 _responseMessage = "Loaded last results";
                 _status = ExecutionStatus.READY;
             }

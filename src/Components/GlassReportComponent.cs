@@ -19,7 +19,7 @@ namespace GlassHopper.Components
         GlassJobReference _glassJobReference;
         private readonly object _lockObj = new();
         byte[] base64Content = [];
-        int _responseStatus = 400;
+        int _responseStatus = (int)System.Net.HttpStatusCode.BadRequest;
         string _responseMessage = "";
         int _waitingCounter = 1;
         string folderPath = string.Empty;
