@@ -73,8 +73,7 @@ namespace GlassHopper.Components
                 string jsonBody = System.Text.Json.JsonSerializer.Serialize(data);
                 HttpResponseMessage response = await HttpClientFactory.PostAsync(GlassHopperLoader.AppsApiServerUri,
                     GlassHopperLoader.AppsApiPath + "GlassChecker/jobs", jsonBody, true, true, 100);
-                int responseStatusCode = (int)response.StatusCode;
-                if (response.IsSuccessStatusCode || responseStatusCode == 400)
+                if (response.IsSuccessStatusCode || response.StatusCode == HttpStatusCode.BadRequest)
                 {
                     _jobReferences[AuthComponentBase.GetUserOrganizationId()] = _jobReference.JobId;
                     return;
