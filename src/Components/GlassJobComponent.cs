@@ -330,11 +330,11 @@ namespace GlassHopper.Components
             {
                 _jobReference.JobId = Guid.Empty;
             }
-            string s = "";
-            if (reader.TryGetString("JobReferences", ref s))
+            string jobReferencesJson = "";
+            if (reader.TryGetString("JobReferences", ref jobReferencesJson))
             {
-                if (!string.IsNullOrWhiteSpace(s))
-                    _jobReferences = JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<Guid, Guid>>(s);
+                if (!string.IsNullOrWhiteSpace(jobReferencesJson))
+                    _jobReferences = JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<Guid, Guid>>(jobReferencesJson);
                 else
                     _jobReferences = new System.Collections.Generic.Dictionary<Guid, Guid>();
             }
