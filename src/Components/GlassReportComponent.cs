@@ -18,7 +18,7 @@ namespace GlassHopper.Components
         ExecutionStatus _status;
         GlassJobReference _glassJobReference;
         private readonly object _lockObj = new();
-        byte[] base64Content = [];
+        byte[] pdfContent = [];
         int _responseStatus = (int)System.Net.HttpStatusCode.BadRequest;
         string _responseMessage = "";
         int _waitingCounter = 1;
@@ -71,9 +71,9 @@ namespace GlassHopper.Components
                     {
                         DA.SetData(0, $"{200} - Report completed");
 
-                        byte[] pdfBytes = base64Content;
+                        byte[] pdfBytes = pdfContent;
 
-                        string gdlFilePath = OnPingDocument()?.FilePath ?? string.Empty;
+                        string ghFilePath = OnPingDocument()?.FilePath ?? string.Empty;
 
                         if (!string.IsNullOrWhiteSpace(folderPath) && !Directory.Exists(folderPath) && Path.HasExtension(folderPath))
                         {
@@ -82,8 +82,8 @@ namespace GlassHopper.Components
                         }
                         if (string.IsNullOrWhiteSpace(folderPath))
                         {
-                            // Usa la stessa cartella del file GDL
-                            folderPath = Path.GetDirectoryName(gdlFilePath);
+                            // Usa la stessa cartella del file GH
+                            folderPath = Path.GetDirectoryName(ghFilePath);
                             if (string.IsNullOrWhiteSpace(folderPath) || !Directory.Exists(folderPath))
                             {
                                 // fallback: cartella temporanea
@@ -95,7 +95,7 @@ namespace GlassHopper.Components
                         Directory.CreateDirectory(folderPath);
 
                         // Costruisci il percorso PDF
-                        string baseName = Path.GetFileNameWithoutExtension(gdlFilePath);
+                        string baseName = Path.GetFileNameWithoutExtension(ghFilePath);
                         if (string.IsNullOrWhiteSpace(baseName))
                             baseName = "glass_report";
                         string pdfFileName = baseName + ".pdf";
@@ -139,15 +139,15 @@ namespace GlassHopper.Components
                         return;
                     }
 
-                    GH_ObjectWrapper input_gj = new(); // Creates an empty object wrapper
+                    GH_ObjectWrapper glassJobWrapper = new(); // Creates an empty object wrapper
                     folderPath = "";
-                    if (!DA.GetData(0, ref input_gj))
+                    if (!DA.GetData(0, ref glassJobWrapper))
                     {
                         _status = ExecutionStatus.IDLE;
                         return;
                     }
 
-                    _glassJobReference = input_gj.Value as GlassJobReference;
+                    _glassJobReference = glassJobWrapper.Value as GlassJobReference;
                     if (_glassJobReference == null)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Wrong glass model reference object");
@@ -157,7 +157,7 @@ namespace GlassHopper.Components
 
                     DA.GetData(1, ref folderPath);
 
-                    base64Content = [];
+                    pdfContent = [];
 
                     _status = ExecutionStatus.WAITING;
                     SendGetReport();
@@ -185,7 +185,7 @@ namespace GlassHopper.Components
                 if (_responseStatus < 200 || _responseStatus > 299)
                     _responseMessage = responseBody.ToString(); // Message when error
                 else
-                    base64Content = await response.Content.ReadAsByteArrayAsync();
+                    pdfContent = await response.Content.ReadAsByteArrayAsync();
 
                 lock (_lockObj)
                 {
@@ -209,15 +209,15 @@ namespace GlassHopper.Components
         public async Task WaitingUpdate()
         {
             await Task.Delay(500);
-            string s = "Getting Glass Report";
+            string waitingMessage = "Getting Glass Report";
             for (int i = 0; i < _waitingCounter % 4; i++)
-                s += ".";
+                waitingMessage += ".";
             _waitingCounter = (_waitingCounter + 1) % 4;
             lock (_lockObj)
             {
                 if (_status == ExecutionStatus.WAITING)
                 {
-                    Message = s;
+                    Message = waitingMessage;
                     ExpireSolution(true);
                 }
                 else
