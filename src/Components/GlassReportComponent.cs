@@ -69,7 +69,7 @@ namespace GlassHopper.Components
                 {
                     if (_responseStatus > 199 && _responseStatus < 300)
                     {
-                        DA.SetData(0, $"{200} - Report completed");
+                        DA.SetData(0, "200 - Report completed");
 
                         byte[] pdfBytes = pdfContent;
 
@@ -183,7 +183,7 @@ namespace GlassHopper.Components
                 string responseBody = await response.Content.ReadAsStringAsync();
 
                 if (_responseStatus < 200 || _responseStatus > 299)
-                    _responseMessage = responseBody.ToString(); // Message when error
+                    _responseMessage = responseBody; // Message when error
                 else
                     pdfContent = await response.Content.ReadAsByteArrayAsync();
 
