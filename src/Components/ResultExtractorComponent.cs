@@ -21,19 +21,19 @@ namespace GlassHopper.Components
             pManager.AddIntegerParameter("Glass Layer", "L", "Index of the glass layer (from Outside to Inside)", GH_ParamAccess.item, 0);
 
             pManager.AddIntegerParameter("Face Side", "F", "Side of the glass layer face. Outside: 0, Inside: 1", GH_ParamAccess.item, 0);
-            var param = pManager[4] as Grasshopper.Kernel.Parameters.Param_Integer;
-            param.AddNamedValue("Outside", 0);
-            param.AddNamedValue("Inside", 1);
+            var faceSideParam = pManager[4] as Grasshopper.Kernel.Parameters.Param_Integer;
+            faceSideParam.AddNamedValue("Outside", 0);
+            faceSideParam.AddNamedValue("Inside", 1);
 
             pManager.AddIntegerParameter("Stress Component", "S", "The stress component to extract", GH_ParamAccess.item, 0);
-            var param1 = pManager[5] as Grasshopper.Kernel.Parameters.Param_Integer;
-            param1.AddNamedValue("σid", 0);
-            param1.AddNamedValue("σx", 1);
-            param1.AddNamedValue("σy", 2);
-            param1.AddNamedValue("σ1", 3);
-            param1.AddNamedValue("σ2", 4);
-            param1.AddNamedValue("σ3", 5);
-            param1.AddNamedValue("τxy", 6);
+            var stressComponentParam = pManager[5] as Grasshopper.Kernel.Parameters.Param_Integer;
+            stressComponentParam.AddNamedValue("σid", 0);
+            stressComponentParam.AddNamedValue("σx", 1);
+            stressComponentParam.AddNamedValue("σy", 2);
+            stressComponentParam.AddNamedValue("σ1", 3);
+            stressComponentParam.AddNamedValue("σ2", 4);
+            stressComponentParam.AddNamedValue("σ3", 5);
+            stressComponentParam.AddNamedValue("τxy", 6);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -77,37 +77,37 @@ namespace GlassHopper.Components
             double[] stresses = Array.Empty<double>();
             if (comb >= 0 && comb < stressCombs.Length)
             {
-                var v = glassResults.GetVerticesMeanStresses(stressCombs[comb], glassLayerIndex, sideIndex == 0, null);
-                if (v != null)
+                var meanStresses = glassResults.GetVerticesMeanStresses(stressCombs[comb], glassLayerIndex, sideIndex == 0, null);
+                if (meanStresses != null)
                 {
                     switch (compIndex)
                     {
                         case 0:
-                            stresses = v.Select(v => (double)v.SVM).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.SVM).ToList().ToArray();
                             break;
 
                         case 1:
-                            stresses = v.Select(v => (double)v.Sxx).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.Sxx).ToList().ToArray();
                             break;
 
                         case 2:
-                            stresses = v.Select(v => (double)v.Syy).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.Syy).ToList().ToArray();
                             break;
 
                         case 3:
-                            stresses = v.Select(v => (double)v.S11).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.S11).ToList().ToArray();
                             break;
 
                         case 4:
-                            stresses = v.Select(v => (double)v.S22).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.S22).ToList().ToArray();
                             break;
 
                         case 5:
-                            stresses = v.Select(v => (double)v.S33).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.S33).ToList().ToArray();
                             break;
 
                         case 6:
-                            stresses = v.Select(v => (double)v.Sxy).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.Sxy).ToList().ToArray();
                             break;
                     }
                 }
