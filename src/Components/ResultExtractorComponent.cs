@@ -83,31 +83,31 @@ namespace GlassHopper.Components
                     switch (compIndex)
                     {
                         case 0:
-                            stresses = meanStresses.Select(v => (double)v.SVM).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.SVM).ToArray();
                             break;
 
                         case 1:
-                            stresses = meanStresses.Select(v => (double)v.Sxx).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.Sxx).ToArray();
                             break;
 
                         case 2:
-                            stresses = meanStresses.Select(v => (double)v.Syy).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.Syy).ToArray();
                             break;
 
                         case 3:
-                            stresses = meanStresses.Select(v => (double)v.S11).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.S11).ToArray();
                             break;
 
                         case 4:
-                            stresses = meanStresses.Select(v => (double)v.S22).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.S22).ToArray();
                             break;
 
                         case 5:
-                            stresses = meanStresses.Select(v => (double)v.S33).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.S33).ToArray();
                             break;
 
                         case 6:
-                            stresses = meanStresses.Select(v => (double)v.Sxy).ToList().ToArray();
+                            stresses = meanStresses.Select(v => (double)v.Sxy).ToArray();
                             break;
                     }
                 }
