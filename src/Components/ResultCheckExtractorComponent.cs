@@ -55,18 +55,18 @@ namespace GlassHopper.Components
             if (!DA.GetDataList(2, combWrappers)) return;
             for (int c = 0; c < combWrappers.Count; ++c)
             {
-                var combinationWrapper = combWrappers[c].Value as Galreren.Model.Combinations.GlassCombination;
-                if (combinationWrapper == null)
+                var combination = combWrappers[c].Value as Galreren.Model.Combinations.GlassCombination;
+                if (combination == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong combination object {c} object");
                     return;
                 }
-                combinations.Add(combinationWrapper);
+                combinations.Add(combination);
             }
 
             var displacementResults = new List<GH_ObjectWrapper>();
-            double maxWrDispalcements = double.MinValue;
-            double maxWrDispalcementsResult = 0.0;
+            double maxWrDisplacements = double.MinValue;
+            double maxWrDisplacementsResult = 0.0;
             if (results != null && results.DisplacementsSLS != null)
             {
                 for (int i = 0; i < results.DisplacementsSLS.Length; i++)
@@ -78,13 +78,13 @@ namespace GlassHopper.Components
                     if (comb != null)
                     {
                         combName = comb.Name;
-                        GlassAnalysisOutput.CalcPackagePaneIndices(details.Layer, strat, out int ip, out int ig);
-                        displacementResults.Add(new GH_ObjectWrapper(new DisplacementResult(combName, details.MaxDisplacement, details.AllowableDisplacement, details.Wr, details.Position, ip, ig)));
+                        GlassAnalysisOutput.CalcPackagePaneIndices(details.Layer, strat, out int packageIndex, out int paneIndex);
+                        displacementResults.Add(new GH_ObjectWrapper(new DisplacementResult(combName, details.MaxDisplacement, details.AllowableDisplacement, details.Wr, details.Position, packageIndex, paneIndex)));
 
-                        if (details.Wr > maxWrDispalcements)
+                        if (details.Wr > maxWrDisplacements)
                         {
-                            maxWrDispalcements = details.Wr;
-                            maxWrDispalcementsResult = maxWrDispalcements;
+                            maxWrDisplacements = details.Wr;
+                            maxWrDisplacementsResult = maxWrDisplacements;
                         }
                     }
                     else
@@ -110,8 +110,8 @@ namespace GlassHopper.Components
                     if (comb != null)
                     {
                         combName = comb.Name;
-                        GlassAnalysisOutput.CalcPackagePaneIndices(details.Layer, strat, out int ip, out int ig);
-                        stressResults.Add(new GH_ObjectWrapper(new StressesResult(combName, details.MaxStress, details.Resistance, details.Wr, details.OnBoundary, details.Side, details.Position, ip, ig)));
+                        GlassAnalysisOutput.CalcPackagePaneIndices(details.Layer, strat, out int packageIndex, out int paneIndex);
+                        stressResults.Add(new GH_ObjectWrapper(new StressesResult(combName, details.MaxStress, details.Resistance, details.Wr, details.OnBoundary, details.Side, details.Position, packageIndex, paneIndex)));
 
                         if (details.Wr > maxWrStresses)
                         {
@@ -128,7 +128,7 @@ namespace GlassHopper.Components
             }
 
             DA.SetDataList(0, displacementResults);
-            DA.SetData(1, maxWrDispalcementsResult);
+            DA.SetData(1, maxWrDisplacementsResult);
             DA.SetDataList(2, stressResults);
             DA.SetData(3, maxWrStressesResult);
         }
