@@ -5,9 +5,9 @@ public class OrganizationFolderReference : IEquatable<OrganizationFolderReferenc
 
     public string Name { get; set; }
 
-    public OrganizationFolderReference(Guid jobId, string name)
+    public OrganizationFolderReference(Guid folderId, string name)
     {
-        FolderId = jobId;
+        FolderId = folderId;
         Name = name;
     }
 
