@@ -62,13 +62,13 @@ public class GlassAnalysisOutput
             return nodalResults;
         }
 
-        var r2 = new ResultStressF[nodalResults.Length];
+        var transformedResults = new ResultStressF[nodalResults.Length];
         for (var i = 0; i < nodalResults.Length; ++i)
         {
-            r2[i] = (ResultStressF) nodalResults[i].ToCoordinateSystem(coordinateSystem);
+            transformedResults[i] = (ResultStressF) nodalResults[i].ToCoordinateSystem(coordinateSystem);
         }
 
-        return r2;
+        return transformedResults;
     }
     
     #endregion
