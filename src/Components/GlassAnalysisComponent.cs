@@ -345,7 +345,7 @@ namespace GlassHopper.Components
 
                             if (loadArea != null)
                             {
-                                List<Curve> filtedResult = new List<Curve>();
+                                List<Curve> filteredResult = new List<Curve>();
 
                                 Polyline tmpPolyline = new Polyline();
 
@@ -371,11 +371,11 @@ namespace GlassHopper.Components
                                        tmpPolyline.ClosestPoint(lne.From).DistanceTo(lne.From) < tol &&
                                        tmpPolyline.ClosestPoint(lne.To).DistanceTo(lne.To) < tol)
                                     {
-                                        filtedResult.Add(new LineCurve(lne));
+                                        filteredResult.Add(new LineCurve(lne));
                                     }
                                 }
 
-                                Rhino.Geometry.Curve[] crvs = Rhino.Geometry.Curve.JoinCurves(filtedResult);
+                                Rhino.Geometry.Curve[] crvs = Rhino.Geometry.Curve.JoinCurves(filteredResult);
 
                                 if (crvs.Length != 1)
                                 {
@@ -444,14 +444,14 @@ namespace GlassHopper.Components
                             {
                                 coefficientsPerLoadCase.Add(coeff.LoadCase.Name, coeff.Coefficient);
                                 // Load Count
-                                int lodCnt = 0;
+                                int loadCnt = 0;
                                 foreach (var load in _glassModelData.Loads)
                                 {
                                     if (load.LoadCase.Name == coeff.LoadCase.Name)
-                                        lodCnt++;
+                                        loadCnt++;
                                 }
 
-                                if (lodCnt == 0)
+                                if (loadCnt == 0)
                                 {
                                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There should be at least one load for load case: " + coeff.LoadCase.Name);
                                     _status = ExecutionStatus.IDLE;
@@ -461,7 +461,7 @@ namespace GlassHopper.Components
                                 if (coeff.LoadCase.Name == "Wind Pressure" ||
                                    coeff.LoadCase.Name == "Wind Suction")
                                 {
-                                    if (lodCnt > 2)
+                                    if (loadCnt > 2)
                                     {
                                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "No more than two loads are allowed for load case: " + coeff.LoadCase.Name);
                                         _status = ExecutionStatus.IDLE;
@@ -470,7 +470,7 @@ namespace GlassHopper.Components
                                 }
                                 else
                                 {
-                                    if (lodCnt > 1)
+                                    if (loadCnt > 1)
                                     {
                                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Multiple loads are not allowed for load case: " + coeff.LoadCase.Name);
                                         _status = ExecutionStatus.IDLE;
