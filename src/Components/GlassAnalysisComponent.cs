@@ -739,7 +739,7 @@ namespace GlassHopper.Components
 
             if (_analysisJsonResult.Length > 0)
             {
-                _responseStatus = 200;
+                _responseStatus = (int)System.Net.HttpStatusCode.OK;
                 _responseMessage = "Loaded last results";
                 _status = ExecutionStatus.READY;
             }
