@@ -18,7 +18,7 @@ namespace GlassHopper.Components
         public EdgeRestraintByTypeComponent()
           : base("Edge Restraint By Type", "ERT",
               "Create restraints on mesh node based on a type, setting a coordinate system based on edge curve",
-              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[6])
+              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESTRAINS])
         {
         }
 

@@ -19,7 +19,7 @@ namespace GlassHopper.Components
         public EdgeRestraintComponent()
           : base("Edge Restraint", "ER",
               "Create restraints on mesh node, setting a coordinate system based on edge curve",
-              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[6])
+              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESTRAINS])
         {
         }
 

@@ -13,7 +13,7 @@ namespace GlassHopper.Components
     public class LayerComponent : GH_Component
     {
         public LayerComponent()
-          : base("Glass Layer", "L", "Creates a GlassLayer", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[3])
+          : base("Glass Layer", "L", "Creates a GlassLayer", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STRATIGRAPHY])
         {
         }
 

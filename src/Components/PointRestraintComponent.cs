@@ -15,7 +15,7 @@ namespace GlassHopper.Components
 {
     public class PointRestraintComponent : GH_Component
     {
-        public PointRestraintComponent() : base("Point Restraint", "PR", "Create restraint on mesh node in given position.", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[6])
+        public PointRestraintComponent() : base("Point Restraint", "PR", "Create restraint on mesh node in given position.", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESTRAINS])
         {
         }
 

@@ -27,7 +27,7 @@ namespace GlassHopper.Components
 
         private AuthComponentBase.OnAuthCallback _getLimitsCallback;
 
-        public QuadMeshRhinoComponent(): base("Quad Mesh with Rhino", "QMR", "Create a quad mesh from surface with given holes, points and edges", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[5]) { }
+        public QuadMeshRhinoComponent(): base("Quad Mesh with Rhino", "QMR", "Create a quad mesh from surface with given holes, points and edges", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MESH]) { }
         
         public override void AddedToDocument(GH_Document document)
         {

@@ -14,7 +14,7 @@ namespace GlassHopper.Components
 {
     public class SealRestraintComponent : GH_Component
     {
-        public SealRestraintComponent() : base("Structural Silicone Restraint", "SR", "Create restraints on mesh nodes, setting a coordinate system based on edge curve and a stiffeness from seal property", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[6]) { }
+        public SealRestraintComponent() : base("Structural Silicone Restraint", "SR", "Create restraints on mesh nodes, setting a coordinate system based on edge curve and a stiffeness from seal property", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESTRAINS]) { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {

@@ -10,7 +10,7 @@ namespace GlassHopper.Components
 {
     public class SpacerComponent : GH_Component
     {
-        public SpacerComponent() : base("Spacer", "S", "Creates spacer for insulating glass units (IGUs)", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[6]) { }
+        public SpacerComponent() : base("Spacer", "S", "Creates spacer for insulating glass units (IGUs)", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESTRAINS]) { }
 
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {

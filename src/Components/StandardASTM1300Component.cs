@@ -13,7 +13,7 @@ namespace GlassHopper.Components
             "Standard ASTM E1300-16", 
             "ASTM",
             "Creates an ASTM E1300-16 standard",
-            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[1])
+            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STANDARD])
         {
 
         }

@@ -13,7 +13,7 @@ namespace GlassHopper.Components
             "Standard EN16612", 
             "EN",
             "Creates an EN16612 standard object",
-            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[1])
+            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STANDARD])
         {
 
         }

@@ -18,7 +18,7 @@ namespace GlassHopper.Components
             "Stratigraphy Code", 
             "S",
             "Create a glass stratigraphy object using a string code",
-            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[3])
+            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STRATIGRAPHY])
         {
 
         }

@@ -15,7 +15,7 @@ namespace GlassHopper.Components
             "Stratigraphy", 
             "S",
             "Create a glass stratigraphy object",
-            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[3])
+            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STRATIGRAPHY])
         {
 
         }

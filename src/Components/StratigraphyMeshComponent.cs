@@ -16,7 +16,7 @@ namespace GlassHopper.Components
             "Stratigraphy Mesh", 
             "SM",
             "Create a mesh representing the stratigraphy",
-            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[3])
+            "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STRATIGRAPHY])
         {
 
         }
