@@ -82,7 +82,7 @@ namespace GlassHopper.Components
 
                 if (point.DistanceTo(new Point3d(pt.X, pt.Y, pt.Z)) <= tolerance)
                 {
-                    Vector3d normalZ = (Vector3d)mesh.Normals[i];
+                    Vector3d normalZ = mesh.Normals[i];
 
                     if (orientXrequired && orientYrequired)
                     {
@@ -122,9 +122,9 @@ namespace GlassHopper.Components
 
                     NodeRestrain nodeRestrain = new NodeRestrain(new NodeElement(new Galreren.Geometry.Point3d(pt.X, pt.Y, pt.Z)),
                                                                  new Galreren.Geometry.CoordinateSystem(new Galreren.Geometry.Point3d(pt.X, pt.Y, pt.Z),
-                                                                                      (Galreren.Geometry.Vector3d)new Galreren.Geometry.Point3d(orientX.X, orientX.Y, orientX.Z),
-                                                                                      (Galreren.Geometry.Vector3d)new Galreren.Geometry.Point3d(orientY.X, orientY.Y, orientY.Z),
-                                                                                      (Galreren.Geometry.Vector3d)new Galreren.Geometry.Point3d(normalZ.X, normalZ.Y, normalZ.Z)))
+                                                                                      new Galreren.Geometry.Point3d(orientX.X, orientX.Y, orientX.Z),
+                                                                                      new Galreren.Geometry.Point3d(orientY.X, orientY.Y, orientY.Z),
+                                                                                      new Galreren.Geometry.Point3d(normalZ.X, normalZ.Y, normalZ.Z)))
                     {
                         ConstrainedSide = GeometryRestrain.ConstrainedSides.Side1
                     };

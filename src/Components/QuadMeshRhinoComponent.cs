@@ -69,13 +69,13 @@ namespace GlassHopper.Components
             pManager.AddBrepParameter("Surface", "S", "Main surface", GH_ParamAccess.item);
             pManager.AddNumberParameter("FaceSize", "FS", "Target edge size for the average mesh quad.", GH_ParamAccess.item, 100.0);
             int value = pManager.AddPointParameter("Holes points", "HP", "Central point for holes. The closest point to surface is taken.", GH_ParamAccess.list);
-            pManager[(int)value].Optional = true;
+            pManager[value].Optional = true;
             value = pManager.AddNumberParameter("Holes radii", "HR", "Radii of the holes", GH_ParamAccess.list);
-            pManager[(int)value].Optional = true;
+            pManager[value].Optional = true;
             value = pManager.AddPointParameter("Internal points", "IP", "Guaratee a mesh node at the given points.", GH_ParamAccess.list);
-            pManager[(int)value].Optional = true;
+            pManager[value].Optional = true;
             value = pManager.AddCurveParameter("Internal edges", "IE", "Guaratee mesh edges following given curves.", GH_ParamAccess.list);
-            pManager[(int)value].Optional = true;
+            pManager[value].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -178,7 +178,7 @@ namespace GlassHopper.Components
             if (!CheckAreLimitsMet(centralPoints.Count + holesCount, area))
                 return;
 
-            int quadCount = (int)((double)srf.GetArea() / (double)(faceLength * faceLength));
+            int quadCount = (int)(srf.GetArea() / (faceLength * faceLength));
             Brep newBrep = srf;
 
 
