@@ -81,8 +81,7 @@ namespace GlassHopper.Components
                     Point3f vertex = mesh.Vertices[i];
                     Vector3f normal = mesh.Normals[i];
 
-                    bool condition = curve.ClosestPoint(vertex, out double u, tol);
-                    if (condition)
+                    if (curve.ClosestPoint(vertex, out double u, tol))
                     {
                         Rhino.Geometry.Vector3d[] tan = curve.DerivativeAt(u, 1);
                         Galreren.Geometry.Vector3d xAxis = new Galreren.Geometry.Vector3d(tan[1].X, tan[1].Y, tan[1].Z);
@@ -94,8 +93,7 @@ namespace GlassHopper.Components
                         tempNodeRestrain.ConstrainedSide = restrain.ConstrainedSide;
                         tempNodeRestrain.ConstrainedSurfaces = restrain.ConstrainedSurfaces;
                         tempNodeRestrain.Origin = restrain.Origin;
-                        GH_Restraint tempGH = new GH_Restraint(tempNodeRestrain);
-                        restraints.Add(tempGH);
+                        restraints.Add(new GH_Restraint(tempNodeRestrain));
                     }
                 }
             }

@@ -80,8 +80,7 @@ namespace GlassHopper.Components
                 Point3f vertex = mesh.Vertices[i];
                 Vector3f normal = mesh.Normals[i];
 
-                bool condition = curve.ClosestPoint(vertex, out double u, tol);
-                if (condition)
+                if (curve.ClosestPoint(vertex, out double u, tol))
                 {
                     Rhino.Geometry.Vector3d[] tan = curve.DerivativeAt(u, 1);
 
@@ -121,8 +120,7 @@ namespace GlassHopper.Components
                         restraint.AddExternalRestrain(GeometryRestrain.DOF.Z);
                     }
 
-                    GH_Restraint temp = new GH_Restraint(restraint);
-                    restraints.Add(temp);
+                    restraints.Add(new GH_Restraint(restraint));
                 }
             }
 
