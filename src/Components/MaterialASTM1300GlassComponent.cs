@@ -46,7 +46,7 @@ namespace GlassHopper.Components
             double density = 0.0;
             double thermalExpansion = 0.0;
             int prestressType = 1;
-            double probabilityOfbreakage = 0.0;
+            double probabilityOfBreakage = 0.0;
             double psiSurface = 0.0;
 
             // Get data
@@ -65,11 +65,11 @@ namespace GlassHopper.Components
                 thermalExpansion = UnitsComponent.ConvertFromUI(thermalExpansion, UnitsComponent.UnitsKinds.ThermalExpansion, UnitsComponent.GetCurrentSystem());
             }
             if (!DA.GetData(5, ref prestressType)) return;
-            if (!DA.GetData(6, ref probabilityOfbreakage)) return;
+            if (!DA.GetData(6, ref probabilityOfBreakage)) return;
             if (!DA.GetData(7, ref psiSurface)) return;
 
             // Create material
-            var material = new GlassMaterialAstm(name, elasticModulus, poisson, density, thermalExpansion, (GlassMaterialAstm.PrestressTypes)prestressType, probabilityOfbreakage, psiSurface);
+            var material = new GlassMaterialAstm(name, elasticModulus, poisson, density, thermalExpansion, (GlassMaterialAstm.PrestressTypes)prestressType, probabilityOfBreakage, psiSurface);
 
             // Set output
             DA.SetData(0, new GH_ObjectWrapper(material));

@@ -46,7 +46,7 @@ namespace GlassHopper.Components
             double density = 0.0;
             double thermalExpansion = 0.0;
             int prestressType = 1;
-            int probabilityOfbreakage = 8;
+            int probabilityOfBreakage = 8;
             double psiSurface = 0.0;
 
             // Get data
@@ -67,15 +67,15 @@ namespace GlassHopper.Components
                 thermalExpansion = UnitsComponent.ConvertFromUI(thermalExpansion, UnitsComponent.UnitsKinds.ThermalExpansion, UnitsComponent.GetCurrentSystem());
             }
             if (!DA.GetData(5, ref prestressType)) return;
-            if (!DA.GetData(6, ref probabilityOfbreakage)) return;
-            switch (probabilityOfbreakage)
+            if (!DA.GetData(6, ref probabilityOfBreakage)) return;
+            switch (probabilityOfBreakage)
             {
                 case 1:
                 case 8:
                     if (!DA.GetData(7, ref psiSurface)) return;
 
                     // Create material
-                    var material = new GlassMaterialAstm24(name, elasticModulus, poisson, density, thermalExpansion, (GlassMaterialAstm.PrestressTypes)prestressType, probabilityOfbreakage / 1000d, psiSurface);
+                    var material = new GlassMaterialAstm24(name, elasticModulus, poisson, density, thermalExpansion, (GlassMaterialAstm.PrestressTypes)prestressType, probabilityOfBreakage / 1000d, psiSurface);
 
                     // Set output
                     DA.SetData(0, new GH_ObjectWrapper(material));
