@@ -41,7 +41,7 @@ namespace GlassHopper.Components
             double thickness = 0.0;
             double elasticity = 0.0;
             int surfaceIndex = 0;
-            double tollerance = 0.01;
+            double tolerance = 0.01;
 
 
             if (!DA.GetData(0, ref mesh)) return;
@@ -50,7 +50,7 @@ namespace GlassHopper.Components
             DA.GetData(3, ref thickness);
             DA.GetData(4, ref elasticity);
             DA.GetData(5, ref surfaceIndex);
-            DA.GetData(6, ref tollerance);
+            DA.GetData(6, ref tolerance);
 
             var gHRestraints = new List<GH_Restraint>();
 
@@ -72,7 +72,7 @@ namespace GlassHopper.Components
                 }
 
                 var pointsAlongCurve = new List<(Point3d point, int index, double parameter)>();
-                GetVerticesAlongCurve(mesh, curve, tollerance, ref pointsAlongCurve);
+                GetVerticesAlongCurve(mesh, curve, tolerance, ref pointsAlongCurve);
 
                 for (int i = 0; i < pointsAlongCurve.Count; ++i)
                 {
