@@ -1,5 +1,5 @@
 using GlassHopper.Definitions;
-using grasshopperUnits = Galreren.Utilities.Units.UnitsConvert;
+using UnitsConvert = Galreren.Utilities.Units.UnitsConvert;
 using GlassHopper.Resources;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
@@ -60,8 +60,8 @@ namespace GlassHopper.Components
                 }
             else
             {
-                width = grasshopperUnits.Convert(width, UnitsComponent.CurrentDocumentLength(), grasshopperUnits.LengthUnits.m, 1);
-                thickness = grasshopperUnits.Convert(thickness, UnitsComponent.CurrentDocumentLength(), grasshopperUnits.LengthUnits.m, 1);
+                width = UnitsConvert.Convert(width, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.m, 1);
+                thickness = UnitsConvert.Convert(thickness, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.m, 1);
                 elasticity = UnitsComponent.ConvertFromUI(elasticity, UnitsComponent.UnitsKinds.Stiffness, UnitsComponent.GetCurrentSystem());
 
                 double stiffnessMMS = elasticity * width / thickness;
@@ -104,7 +104,7 @@ namespace GlassHopper.Components
                                                new g.Point3d(normalOfPoint.X, normalOfPoint.Y, normalOfPoint.Z))
                         ){ConstrainedSide = ConstrainedSides.Front, ConstrainedSurfaces = new[] { surfaceIndex } };
 
-                    restrain.AddStiffness(DOF.UxUy, stiffnessMMS * grasshopperUnits.Convert(ownedLength, UnitsComponent.CurrentDocumentLength(), grasshopperUnits.LengthUnits.mm, 1));
+                    restrain.AddStiffness(DOF.UxUy, stiffnessMMS * UnitsConvert.Convert(ownedLength, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.mm, 1));
                     gHRestraints.Add(new GH_Restraint(restrain));
                 }
             }
