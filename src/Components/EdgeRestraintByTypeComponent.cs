@@ -29,13 +29,13 @@ namespace GlassHopper.Components
         {
             pManager.AddMeshParameter("Mesh", "M", "The representing glass surface", GH_ParamAccess.item);
             pManager.AddCurveParameter("Curve", "C", "Curve used to capture the mesh nodes", GH_ParamAccess.item);
-            var modeParameter = pManager.AddIntegerParameter("Type", "T", "Predefined types in local coordinate system", GH_ParamAccess.item, 0);
-            var modeParameter2 = pManager[modeParameter] as Grasshopper.Kernel.Parameters.Param_Integer;
-            modeParameter2.AddNamedValue("None", (int)EdgeSupport.None);
-            modeParameter2.AddNamedValue("Simple", (int)EdgeSupport.Simple);
-            modeParameter2.AddNamedValue("DoublePendolum", (int)EdgeSupport.DoublePendolum);
-            modeParameter2.AddNamedValue("SimpleOnPlane", (int)EdgeSupport.SimpleOnPlane);
-            modeParameter2.AddNamedValue("Fixed", (int)EdgeSupport.Fixed);
+            var typeIndex = pManager.AddIntegerParameter("Type", "T", "Predefined types in local coordinate system", GH_ParamAccess.item, 0);
+            var typeParameter = pManager[typeIndex] as Grasshopper.Kernel.Parameters.Param_Integer;
+            typeParameter.AddNamedValue("None", (int)EdgeSupport.None);
+            typeParameter.AddNamedValue("Simple", (int)EdgeSupport.Simple);
+            typeParameter.AddNamedValue("DoublePendolum", (int)EdgeSupport.DoublePendolum);
+            typeParameter.AddNamedValue("SimpleOnPlane", (int)EdgeSupport.SimpleOnPlane);
+            typeParameter.AddNamedValue("Fixed", (int)EdgeSupport.Fixed);
             pManager.AddNumberParameter("Tolerance", "T", "Tolerance to consider a vertex to be part of the curve", GH_ParamAccess.item, 0.01);
         }
 
