@@ -68,14 +68,14 @@ namespace GlassHopper.Components
         {
             pManager.AddBrepParameter("Surface", "S", "Main surface", GH_ParamAccess.item);
             pManager.AddNumberParameter("FaceSize", "FS", "Target edge size for the average mesh quad.", GH_ParamAccess.item, 100.0);
-            int value = pManager.AddPointParameter("Holes points", "HP", "Central point for holes. The closest point to surface is taken.", GH_ParamAccess.list);
-            pManager[value].Optional = true;
-            value = pManager.AddNumberParameter("Holes radii", "HR", "Radii of the holes", GH_ParamAccess.list);
-            pManager[value].Optional = true;
-            value = pManager.AddPointParameter("Internal points", "IP", "Guaratee a mesh node at the given points.", GH_ParamAccess.list);
-            pManager[value].Optional = true;
-            value = pManager.AddCurveParameter("Internal edges", "IE", "Guaratee mesh edges following given curves.", GH_ParamAccess.list);
-            pManager[value].Optional = true;
+            int paramIndex = pManager.AddPointParameter("Holes points", "HP", "Central point for holes. The closest point to surface is taken.", GH_ParamAccess.list);
+            pManager[paramIndex].Optional = true;
+            paramIndex = pManager.AddNumberParameter("Holes radii", "HR", "Radii of the holes", GH_ParamAccess.list);
+            pManager[paramIndex].Optional = true;
+            paramIndex = pManager.AddPointParameter("Internal points", "IP", "Guaratee a mesh node at the given points.", GH_ParamAccess.list);
+            pManager[paramIndex].Optional = true;
+            paramIndex = pManager.AddCurveParameter("Internal edges", "IE", "Guaratee mesh edges following given curves.", GH_ParamAccess.list);
+            pManager[paramIndex].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -142,10 +142,10 @@ namespace GlassHopper.Components
 
             //check inputs
             double minLength = 50;
-            double currentMinLength = Galreren.Utilities.Units.UnitsConvert.Convert(faceLength, UnitsComponent.CurrentDocumentLength(), Galreren.Utilities.Units.UnitsConvert.LengthUnits.mm, 1);
-            if (currentMinLength < minLength)
+            double faceLengthMm = Galreren.Utilities.Units.UnitsConvert.Convert(faceLength, UnitsComponent.CurrentDocumentLength(), Galreren.Utilities.Units.UnitsConvert.LengthUnits.mm, 1);
+            if (faceLengthMm < minLength)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong face size, {currentMinLength} [mm] less than minor value {minLength} [mm]");
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong face size, {faceLengthMm} [mm] less than minor value {minLength} [mm]");
                 return;
             }
 
@@ -157,10 +157,10 @@ namespace GlassHopper.Components
             double minLengthHole = 1;
             for (int i = 0; i < holesRadii.Count; i++)
             {
-                double currentMinLengthHole = Galreren.Utilities.Units.UnitsConvert.Convert(holesRadii[i], UnitsComponent.CurrentDocumentLength(), Galreren.Utilities.Units.UnitsConvert.LengthUnits.mm, 1);
-                if (currentMinLengthHole < minLengthHole)
+                double holeRadiusMm = Galreren.Utilities.Units.UnitsConvert.Convert(holesRadii[i], UnitsComponent.CurrentDocumentLength(), Galreren.Utilities.Units.UnitsConvert.LengthUnits.mm, 1);
+                if (holeRadiusMm < minLengthHole)
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong radius size for hole {i}, {currentMinLengthHole} [mm] less than minor value {minLengthHole} [mm]");
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Wrong radius size for hole {i}, {holeRadiusMm} [mm] less than minor value {minLengthHole} [mm]");
                     return;
                 }
             }
