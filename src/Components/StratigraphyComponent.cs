@@ -32,7 +32,7 @@ namespace GlassHopper.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool _glass = true;
+            bool _glassExpected = true;
             List<GH_ObjectWrapper> _wrappers = new List<GH_ObjectWrapper>();
             DA.GetDataList(0, _wrappers);
             List<GlassLayer> _layers = new List<GlassLayer>();
@@ -44,12 +44,12 @@ namespace GlassHopper.Components
                 {
                     if(_w.Value is AirChamber)
                     {
-                        if (_glass)
+                        if (_glassExpected)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid air chamber in position {_i}, expecting Glass.");
                             return;
                         }
-                        _glass = true;
+                        _glassExpected = true;
                         _layers.Add(_l);
                     }
                     else if(_w.Value is Interlayer)
@@ -59,22 +59,22 @@ namespace GlassHopper.Components
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Stratigraphy cannot start with an interlayer.");
                             return;
                         }
-                        if (_glass)
+                        if (_glassExpected)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid interlayer in position {_i}, expecting Glass.");
                             return;
                         }
-                        _glass = true;
+                        _glassExpected = true;
                         _layers.Add(_l);
                     }
                     else
                     {
-                        if (!_glass)
+                        if (!_glassExpected)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid glass in position {_i}, expecting Interlayer or Air Chamber.");
                             return;
                         }
-                        _glass = false;
+                        _glassExpected = false;
                         _layers.Add(_l);
                     }
                 }
@@ -83,7 +83,7 @@ namespace GlassHopper.Components
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Invalid layer found in position {_i}.");
                 }
             }
-            if (_glass)
+            if (_glassExpected)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Stratigraphy must end with a glass layer.");
                 return;
