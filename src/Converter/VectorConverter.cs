@@ -17,14 +17,14 @@ namespace GlassHopper.Converter
             return new Rhino.Geometry.Point3d(pt.X, pt.Y, pt.Z);
         }
 
-        public static Vector3d RhinoToMm(Rhino.Geometry.Vector3d pt)
+        public static Vector3d RhinoToMm(Rhino.Geometry.Vector3d vector)
         {
-            return new Vector3d(pt.X, pt.Y, pt.Z);
+            return new Vector3d(vector.X, vector.Y, vector.Z);
         }
 
-        public static Rhino.Geometry.Vector3d MmToRhino(Vector3d pt)
+        public static Rhino.Geometry.Vector3d MmToRhino(Vector3d vector)
         {
-            return new Rhino.Geometry.Vector3d(pt.X, pt.Y, pt.Z);
+            return new Rhino.Geometry.Vector3d(vector.X, vector.Y, vector.Z);
         }
     }
 }
