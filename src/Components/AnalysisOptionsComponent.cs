@@ -16,7 +16,7 @@ namespace GlassHopper.Components
     public class AnalysisOptionsComponent : GH_Component
     {
         public AnalysisOptionsComponent()
-            : base("Analysis Options", "O", "Options for glass analysis calculation", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7])
+            : base("Analysis Options", "O", "Options for glass analysis calculation", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS])
         { }
 
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)

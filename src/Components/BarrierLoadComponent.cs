@@ -19,7 +19,7 @@ namespace GlassHopper.Components
         public BarrierLoadComponent()
           : base("Barrier Load", "BL",
               "Creates a barrier load component",
-              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

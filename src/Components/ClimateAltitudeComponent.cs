@@ -14,7 +14,7 @@ namespace GlassHopper.Components
         public ClimateAltitudeComponent()
           : base("Climate - Altitude", "CA",
               "Creates loads for altitude climate load",
-              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

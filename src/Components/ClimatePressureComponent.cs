@@ -14,7 +14,7 @@ namespace GlassHopper.Components
         public ClimatePressureComponent()
           : base("Climate - Pressure", "CP",
               "Creates loads for pressure climate load",
-              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

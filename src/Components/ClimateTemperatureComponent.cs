@@ -14,7 +14,7 @@ namespace GlassHopper.Components
         public ClimateTemperatureComponent()
           : base("Climate - Temperature", "CT",
               "Creates loads for temperature climate load",
-              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+              "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

@@ -37,7 +37,7 @@ namespace GlassHopper.Components
         public const int AnalysisTimeOutInSeconds = 600;
 
         public GlassAnalysisComponentBase() : base("Glass Analysis", "GA",
-            "Runs the analysis on the glass", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7])
+            "Runs the analysis on the glass", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS])
         {
         }
 

@@ -44,7 +44,7 @@ namespace GlassHopper.Components
 
         #region Constructor
         public GlassJobComponent()
-            : base("Glass Job", "G", "Creates a glass job an save it in https://apps.galreren.it/", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7])
+            : base("Glass Job", "G", "Creates a glass job an save it in https://apps.galreren.it/", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS])
         {
             _jobName = string.Empty;
             _jobDescription = string.Empty;

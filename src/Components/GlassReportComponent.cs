@@ -25,7 +25,7 @@ namespace GlassHopper.Components
         string folderPath = string.Empty;
 
         public GlassReportComponent()
-          : base("Glass Report", "GR", "Get analysis report of the glass", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[7])
+          : base("Glass Report", "GR", "Get analysis report of the glass", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.ANALYSIS])
         {
         }
 

@@ -23,7 +23,7 @@ namespace GlassHopper.Components
         protected override System.Drawing.Bitmap Icon => Resources.Resources.CombinationIcon;
         public override Guid ComponentGuid => new Guid("28241d6d-9a52-4cf4-a8a9-d6256aec1d84");
 
-        public LoadCombinationComponent() : base("Load Combination", "LC", "Creates a load combination for the analysis", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+        public LoadCombinationComponent() : base("Load Combination", "LC", "Creates a load combination for the analysis", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

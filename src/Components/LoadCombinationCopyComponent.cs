@@ -21,7 +21,7 @@ namespace GlassHopper.Components
         protected override Bitmap Icon => GlassHopper.Resources.Resources.CombinationsCopyIcon;
         public override Guid ComponentGuid => new Guid("bade3091-ba81-4fcf-b50e-5fa419c9869a");
 
-        public LoadCombinationCopyComponent() : base("Copy Load Combinations", "CC", "Copy load combinations to clipboard", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+        public LoadCombinationCopyComponent() : base("Copy Load Combinations", "CC", "Copy load combinations to clipboard", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

@@ -23,7 +23,7 @@ namespace GlassHopper.Components
         private List<GlassCombination> _combinations = new List<GlassCombination>();
 
         public LoadCombinationPasteComponent()
-          : base("Paste Load Combinations", "PC", "Paste load combinations from clipboard", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+          : base("Paste Load Combinations", "PC", "Paste load combinations from clipboard", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

@@ -14,7 +14,7 @@ namespace GlassHopper.Components
     public class LoadCombinationShearComponent : GH_Component
     {
         public LoadCombinationShearComponent()
-          : base("Add Shear to Combinations", "SC", "Add shear rigidity to load combinations", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4])
+          : base("Add Shear to Combinations", "SC", "Add shear rigidity to load combinations", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

@@ -26,7 +26,7 @@ namespace GlassHopper.Components
             : base("Point Load", "PL",
                   "Creates a point load in a rectangular area",
                   "GlassHopper",
-                  GlassHopperLoader.CATEGORY_NAMES[4])
+                  GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

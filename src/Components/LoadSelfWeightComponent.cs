@@ -22,7 +22,7 @@ namespace GlassHopper.Components
             : base("SelfWeight Load", "LSW",
                   "Creates a load for glass self weight",
                   "GlassHopper",
-                  GlassHopperLoader.CATEGORY_NAMES[4])
+                  GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

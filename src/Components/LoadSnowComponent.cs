@@ -24,7 +24,7 @@ namespace GlassHopper.Components
             : base("Snow Load", "LS",
                   "Creates a load for snow case",
                   "GlassHopper",
-                  GlassHopperLoader.CATEGORY_NAMES[4])
+                  GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

@@ -27,7 +27,7 @@ namespace GlassHopper.Components
             : base("Wind Load", "LW",
                   "Creates a load for wind case",
                   "GlassHopper",
-                  GlassHopperLoader.CATEGORY_NAMES[4])
+                  GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS])
         {
         }
 

@@ -10,7 +10,7 @@ namespace GlassHopper.Components
 {
     public class ReferenceTemperaturesComponent : GH_Component
     {
-        public ReferenceTemperaturesComponent() : base("Reference Temperatures", "T", "Reference temperatures used for bonding stiffness calculation", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[4]) { }
+        public ReferenceTemperaturesComponent() : base("Reference Temperatures", "T", "Reference temperatures used for bonding stiffness calculation", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.LOADS]) { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {

@@ -10,7 +10,7 @@ namespace GlassHopper.Components
 {
     public class ResultCheckExtractorComponent : GH_Component
     {
-        public ResultCheckExtractorComponent() : base("Checks Extractor", "CE", "Extract the check results of the analysis", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[8]) { }
+        public ResultCheckExtractorComponent() : base("Checks Extractor", "CE", "Extract the check results of the analysis", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESULTS]) { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {

@@ -11,7 +11,7 @@ namespace GlassHopper.Components
 {
     public class ResultExtractorComponent : GH_Component
     {
-        public ResultExtractorComponent() : base("Result Extractor", "RE", "Extract the results of the analysis", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[8]) { }
+        public ResultExtractorComponent() : base("Result Extractor", "RE", "Extract the results of the analysis", "GlassHopper", GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.RESULTS]) { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
