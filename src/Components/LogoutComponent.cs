@@ -27,7 +27,7 @@ namespace GlassHopper.Components
         protected bool _run;
         private static GH_Document _lockedDocument;
 
-        public LogoutComponent() : base("Logout", "L", "Perform logout action", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STARTUP])
+        public LogoutComponent() : base("Logout", "L", "Perform logout action", Settings.GLASSHOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.STARTUP])
         {
             Attributes.Bounds = new System.Drawing.RectangleF(Attributes.Bounds.X, Attributes.Bounds.Y, 200F, Attributes.Bounds.Height);
         }

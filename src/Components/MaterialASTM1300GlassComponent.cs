@@ -11,7 +11,7 @@ namespace GlassHopper.Components
 {
     public class MaterialASTM1300GlassComponent : GH_Component
     {
-        public MaterialASTM1300GlassComponent() : base("Astm E1300-16 Glass Material", "G", "Creates a glass material for ASTM E1300-16 standard", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
+        public MaterialASTM1300GlassComponent() : base("Astm E1300-16 Glass Material", "G", "Creates a glass material for ASTM E1300-16 standard", Settings.GLASSHOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
         {
 
         }

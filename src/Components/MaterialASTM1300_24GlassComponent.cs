@@ -8,7 +8,7 @@ namespace GlassHopper.Components
 {
     public class MaterialASTM1300_24GlassComponent : GH_Component
     {
-        public MaterialASTM1300_24GlassComponent() : base("Astm E1300-24 Glass Material", "G", "Creates a glass material for ASTM E1300-24 standard", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
+        public MaterialASTM1300_24GlassComponent() : base("Astm E1300-24 Glass Material", "G", "Creates a glass material for ASTM E1300-24 standard", Settings.GLASSHOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
         {
 
         }

@@ -8,7 +8,7 @@ namespace GlassHopper.Components
 {
     public class MaterialAirComponent : GH_Component
     {
-        public MaterialAirComponent() : base("Air Material", "A", "Creates an air material", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
+        public MaterialAirComponent() : base("Air Material", "A", "Creates an air material", Settings.GLASSHOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
         {
             
         }

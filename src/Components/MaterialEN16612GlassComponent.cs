@@ -12,7 +12,7 @@ namespace GlassHopper.Components
 {
     public class MaterialEN16612GlassComponent : GH_Component
     {
-        public MaterialEN16612GlassComponent() : base("EN16612 Glass Material", "G", "Creates a glass material for EN16612 standard", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
+        public MaterialEN16612GlassComponent() : base("EN16612 Glass Material", "G", "Creates a glass material for EN16612 standard", Settings.GLASSHOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
         {
 
         }

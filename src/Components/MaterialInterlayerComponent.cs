@@ -8,7 +8,7 @@ namespace GlassHopper.Components
 {
     public class MaterialInterlayerComponent : GH_Component
     {
-        public MaterialInterlayerComponent() : base("Interlayer Material", "I", "Creates an interlayer material", Settings.GLASSOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
+        public MaterialInterlayerComponent() : base("Interlayer Material", "I", "Creates an interlayer material", Settings.GLASSHOPPER_NAME, GlassHopperLoader.CATEGORY_NAMES[(int)GlassHopperLoader.CATEGORY_KEYS.MATERIAL])
         {
             
         }

@@ -2,6 +2,6 @@ namespace GlassHopper.Properties
 {
     public static class Settings
     {
-        public const string GLASSOPPER_NAME = "GlassHopper";
+        public const string GLASSHOPPER_NAME = "GlassHopper";
     }
 }
