@@ -5,8 +5,8 @@ using Galreren.Utilities.Units;
 namespace Galreren.Model.Combinations;
 
 /// <summary>What a combination is checked for. Load Combination offers Unused, Strength and Deflection;
-/// the analysis reads ServiceabilitySls (= Deflection) and ShortTime (accidental / short-time actions).</summary>
-public enum LoadCombinationUsages { Unused, Strength, Deflection, ShortTime, ServiceabilitySls = Deflection }
+/// the analysis also reads ShortTime (accidental / short-time actions).</summary>
+public enum LoadCombinationUsages { Unused, Strength, Deflection, ShortTime }
 
 /// <summary>Limit state, set by the analysis from the usage and the standard; ServiceArea is the value of a
 /// combination that has not been through the analysis yet.</summary>

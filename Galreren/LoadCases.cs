@@ -41,7 +41,7 @@ public class ClimateLoadCase : LoadCaseBase
 {
     public enum Seasons { Summer, Winter }
 
-    public enum ClimateTypes { Temperature, Altitude, AtmosphericPressure, Pressure = AtmosphericPressure }
+    public enum ClimateTypes { Temperature, Altitude, AtmosphericPressure }
 
     [JsonConstructor]
     ClimateLoadCase() { }

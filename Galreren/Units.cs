@@ -1,38 +1,36 @@
 namespace Galreren.Utilities.Units;
 
-/// <summary>Unit conversions. Each enum has one value per unit; the other spellings are aliases of it.</summary>
+/// <summary>Unit conversions. Each enum has one value per unit.</summary>
 public static class UnitsConvert
 {
-    public enum LengthUnits { mm, cm, m, inch, ft, yd, Millimeter = mm, Millimeters = mm, M = m, Meter = m, Meters = m, Inch = inch, Feet = ft }
+    public enum LengthUnits { mm, cm, m, inch, ft, yd }
 
-    public enum ForceUnits { N, kN, kip, lbf, Newtons = N, Kilonewtons = kN, Kilopounds = kip }
+    public enum ForceUnits { N, kN, kip, lbf }
 
     public enum PressureUnits
     {
-        Pa, kPa, MPa, psi, psf, ksi,
-        Kilopascal = kPa, KiloNewtonMeterSquared = kPa, NewtonsPerSquareMillimeter = MPa,
-        Pound_square_inch = psi, PoundForceSquareInch = psi, PoundsPerSquareInch = psi, Psf = psf
+        Pa, kPa, MPa, psi, psf, ksi
     }
 
     /// <summary>N/mm (= kN/m), kN/m, lbf/ft and lbf/mm.</summary>
-    public enum ForceOverLengthUnits { N_o_mm, kN_o_m, lb_o_ft, lbmm, NMM = N_o_mm }
+    public enum ForceOverLengthUnits { N_o_mm, kN_o_m, lb_o_ft, lbmm }
 
     public enum TemperatureUnits { Celsius, Fahrenheit }
 
     const double Inch = 25.4, PoundForce = 4.4482216152605, Psi = PoundForce / (Inch * Inch) * 1e6;
 
-    // `decimals` is the power of the unit (2 converts areas, 3 volumes); the name is kept for existing callers.
-    public static double Convert(double value, LengthUnits from, LengthUnits to, int decimals = 1) =>
-        value * Math.Pow(ToMm(from) / ToMm(to), decimals);
+    // `power` is the power of the unit (2 converts areas, 3 volumes).
+    public static double Convert(double value, LengthUnits from, LengthUnits to, int power = 1) =>
+        value * Math.Pow(ToMm(from) / ToMm(to), power);
 
-    public static double Convert(double value, ForceUnits from, ForceUnits to, int decimals = 1) =>
-        value * Math.Pow(ToN(from) / ToN(to), decimals);
+    public static double Convert(double value, ForceUnits from, ForceUnits to, int power = 1) =>
+        value * Math.Pow(ToN(from) / ToN(to), power);
 
-    public static double Convert(double value, PressureUnits from, PressureUnits to, int decimals = 1) =>
-        value * Math.Pow(ToPa(from) / ToPa(to), decimals);
+    public static double Convert(double value, PressureUnits from, PressureUnits to, int power = 1) =>
+        value * Math.Pow(ToPa(from) / ToPa(to), power);
 
-    public static double Convert(double value, ForceOverLengthUnits from, ForceOverLengthUnits to, int decimals = 1) =>
-        value * Math.Pow(ToNmm(from) / ToNmm(to), decimals);
+    public static double Convert(double value, ForceOverLengthUnits from, ForceOverLengthUnits to, int power = 1) =>
+        value * Math.Pow(ToNmm(from) / ToNmm(to), power);
 
     public static double Convert(double value, TemperatureUnits from, TemperatureUnits to)
     {

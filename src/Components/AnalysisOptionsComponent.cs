@@ -63,7 +63,7 @@ namespace GlassHopper.Components
             if (DA.GetData(2, ref deflectionLimit))
             {
                 deflectionLimit = UnitsConvert.Convert(deflectionLimit, UnitsComponent.CurrentDocumentLength(),
-                    UnitsConvert.LengthUnits.Millimeters, 1);
+                    UnitsConvert.LengthUnits.mm, 1);
             }
 
             if (deflectionLimit <= 0)

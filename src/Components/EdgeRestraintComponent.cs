@@ -67,9 +67,9 @@ namespace GlassHopper.Components
 
             if (UnitsComponent.GetCurrentSystem() == UnitsComponent.UnitsSystems.Imperial)
             {
-                xRestrain = xRestrain > 0 ? UnitsConvert.Convert(xRestrain, UnitsConvert.PressureUnits.Pound_square_inch, UnitsConvert.PressureUnits.MPa, decimals: 1) : xRestrain;
-                yRestrain = yRestrain > 0 ? UnitsConvert.Convert(yRestrain, UnitsConvert.PressureUnits.Pound_square_inch, UnitsConvert.PressureUnits.MPa, decimals: 1) : yRestrain;
-                zRestrain = zRestrain > 0 ? UnitsConvert.Convert(zRestrain, UnitsConvert.PressureUnits.Pound_square_inch, UnitsConvert.PressureUnits.MPa, decimals: 1) : zRestrain;
+                xRestrain = xRestrain > 0 ? UnitsConvert.Convert(xRestrain, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, power: 1) : xRestrain;
+                yRestrain = yRestrain > 0 ? UnitsConvert.Convert(yRestrain, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, power: 1) : yRestrain;
+                zRestrain = zRestrain > 0 ? UnitsConvert.Convert(zRestrain, UnitsConvert.PressureUnits.psi, UnitsConvert.PressureUnits.MPa, power: 1) : zRestrain;
             }
 
             List<GH_Restraint> restraints = new List<GH_Restraint>();

@@ -252,7 +252,7 @@ namespace GlassHopper.Components
                         return;
                     }
 
-                    double factor = UnitsConvert.Convert(1, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.M);
+                    double factor = UnitsConvert.Convert(1, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.m);
 
                     _glassModelData = new GlassAnalysisInput();
 

@@ -291,7 +291,7 @@ namespace GlassHopper.Components
 
                     //set model length unit
                     var modelLengthUnit = UnitsComponent.CurrentDocumentLength();
-                    var conversionFactor = UnitsConvert.Convert(1, modelLengthUnit, UnitsConvert.LengthUnits.Meter, 1);
+                    var conversionFactor = UnitsConvert.Convert(1, modelLengthUnit, UnitsConvert.LengthUnits.m, 1);
                     _glassModelData = new GlassAnalysisInput();
 
                     //mesh
@@ -533,7 +533,7 @@ namespace GlassHopper.Components
 
                         if (_glassModelData.Standard is StandardEN16612)
                         {
-                            if (clonedCombination.Usage == LoadCombinationUsages.ServiceabilitySls)
+                            if (clonedCombination.Usage == LoadCombinationUsages.Deflection)
                             {
                                 clonedCombination.LimitState = LimitStates.SERVICEABILITY_SLS_W;
                             }
@@ -548,7 +548,7 @@ namespace GlassHopper.Components
                         }
                         else if (_glassModelData.Standard is StandardASTM1300)
                         {
-                            if (clonedCombination.Usage == LoadCombinationUsages.ServiceabilitySls)
+                            if (clonedCombination.Usage == LoadCombinationUsages.Deflection)
                             {
                                 clonedCombination.LimitState = LimitStates.SERVICEABILITY_SLS;
                             }

@@ -18,7 +18,7 @@ namespace GlassHopper.Components
         protected override void SetData3Mesh(IGH_DataAccess DA)
         {
             // converts the analysed mesh to a rhino mesh
-            Rhino.Geometry.Mesh rMesh = Converter.GhMeshConverter.ToGhMesh(_glassModelData.Mesh, Galreren.Utilities.Units.UnitsConvert.Convert(1, Galreren.Utilities.Units.UnitsConvert.LengthUnits.Meter, UnitsComponent.CurrentDocumentLength()));
+            Rhino.Geometry.Mesh rMesh = Converter.GhMeshConverter.ToGhMesh(_glassModelData.Mesh, Galreren.Utilities.Units.UnitsConvert.Convert(1, Galreren.Utilities.Units.UnitsConvert.LengthUnits.m, UnitsComponent.CurrentDocumentLength()));
 
             // sets the rhino mesh object in the output
             DA.SetData(3, rMesh);

@@ -34,7 +34,7 @@ namespace GlassHopper.Components
             GH_ObjectWrapper input_material = new();
             double thickness = 0.0;
             double lengthConv = UnitsConvert.Convert(1.0, UnitsComponent.CurrentDocumentLength(),
-                UnitsConvert.LengthUnits.Millimeters, 1);
+                UnitsConvert.LengthUnits.mm, 1);
             if (!DA.GetData(0, ref input_material))
                 return;
             if (!DA.GetData(1, ref thickness))

@@ -132,8 +132,8 @@ namespace GlassHopper.Components
             if (TS > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Temperature Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Temperature), TS);
             if (AW > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Altitude Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.Altitude), AW);
             if (AS > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Altitude Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Altitude), AS);
-            if (PW > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Pressure Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.Pressure), PW);
-            if (PS > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Pressure Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.Pressure), PS);
+            if (PW > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Pressure Winter", ClimateLoadCase.Seasons.Winter, ClimateLoadCase.ClimateTypes.AtmosphericPressure), PW);
+            if (PS > 0) comb.AddLoadCaseCoefficient(new ClimateLoadCase("Pressure Summer", ClimateLoadCase.Seasons.Summer, ClimateLoadCase.ClimateTypes.AtmosphericPressure), PS);
 
             for (int i = 0; i < interlayerShear.Count; i++)
             {

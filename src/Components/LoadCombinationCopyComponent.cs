@@ -74,9 +74,9 @@ namespace GlassHopper.Components
                 {
                     var loadCases = combs.SelectMany(c => c.Coefficients).Select(c => c.LoadCase).Distinct().ToList();
 
-                    var pressureUnitsUsage = Galreren.Utilities.Units.UnitsConvert.PressureUnits.Kilopascal;
+                    var pressureUnitsUsage = Galreren.Utilities.Units.UnitsConvert.PressureUnits.kPa;
                     if (UnitsComponent.GetCurrentSystem() == UnitsComponent.UnitsSystems.Imperial)
-                        pressureUnitsUsage = Galreren.Utilities.Units.UnitsConvert.PressureUnits.PoundForceSquareInch;
+                        pressureUnitsUsage = Galreren.Utilities.Units.UnitsConvert.PressureUnits.psi;
 
                     string separator = "\t";
 

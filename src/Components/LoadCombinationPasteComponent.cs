@@ -79,8 +79,8 @@ namespace GlassHopper.Components
 
                 _combinations = new List<GlassCombination>();
                 string clipboardText = "";
-                var pressureUnits = UnitsConvert.PressureUnits.KiloNewtonMeterSquared;
-                if(UnitsComponent.GetCurrentSystem()== UnitsComponent.UnitsSystems.Imperial) pressureUnits = UnitsConvert.PressureUnits.PoundsPerSquareInch;
+                var pressureUnits = UnitsConvert.PressureUnits.kPa;
+                if(UnitsComponent.GetCurrentSystem()== UnitsComponent.UnitsSystems.Imperial) pressureUnits = UnitsConvert.PressureUnits.psi;
 
                 // Read clipboard as tab-delimited text (STA thread)
                 try

@@ -103,7 +103,7 @@ namespace GlassHopper.Components
             double toMmMultiplier = Galreren.Utilities.Units.UnitsConvert.Convert(
                 1,
                 UnitsComponent.CurrentDocumentLength(),
-                Galreren.Utilities.Units.UnitsConvert.LengthUnits.Millimeters);
+                Galreren.Utilities.Units.UnitsConvert.LengthUnits.mm);
 
             double heightMillimeter = height * toMmMultiplier;
             double widthMillimeter = width * toMmMultiplier;
@@ -255,14 +255,14 @@ namespace GlassHopper.Components
                 case UnitsComponent.UnitsSystems.Metric:
                     value = Galreren.Utilities.Units.UnitsConvert.Convert(
                         value,
-                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.Kilonewtons,
-                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.Newtons);
+                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.kN,
+                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.N);
                     break;
                 case UnitsComponent.UnitsSystems.Imperial:
                     value = Galreren.Utilities.Units.UnitsConvert.Convert(
                         value,
                         Galreren.Utilities.Units.UnitsConvert.ForceUnits.lbf,
-                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.Newtons);
+                        Galreren.Utilities.Units.UnitsConvert.ForceUnits.N);
                     break;
                 default:
                     throw new NotImplementedException();

@@ -65,14 +65,14 @@ namespace GlassHopper.Components
                     case UnitsComponent.UnitsSystems.Metric:
                         acceleration = UnitsConvert.Convert(
                             acceleration,
-                            UnitsConvert.LengthUnits.Meters,
-                            UnitsConvert.LengthUnits.Millimeters);
+                            UnitsConvert.LengthUnits.m,
+                            UnitsConvert.LengthUnits.mm);
                         break;
                     case UnitsComponent.UnitsSystems.Imperial:
                         acceleration = UnitsConvert.Convert(
                             acceleration,
-                            UnitsConvert.LengthUnits.Feet,
-                            UnitsConvert.LengthUnits.Millimeters);
+                            UnitsConvert.LengthUnits.ft,
+                            UnitsConvert.LengthUnits.mm);
                         break;
                     default:
                         throw new NotImplementedException();

@@ -71,14 +71,14 @@ namespace GlassHopper.Components
                 case UnitsComponent.UnitsSystems.Metric:
                     projectedValue = UnitsConvert.Convert(
                         projectedValue,
-                        UnitsConvert.PressureUnits.Kilopascal,
-                        UnitsConvert.PressureUnits.NewtonsPerSquareMillimeter);
+                        UnitsConvert.PressureUnits.kPa,
+                        UnitsConvert.PressureUnits.MPa);
                     break;
                 case UnitsComponent.UnitsSystems.Imperial:
                     projectedValue = UnitsConvert.Convert(
                         projectedValue,
-                        UnitsConvert.PressureUnits.Psf,
-                        UnitsConvert.PressureUnits.NewtonsPerSquareMillimeter);
+                        UnitsConvert.PressureUnits.psf,
+                        UnitsConvert.PressureUnits.MPa);
                     break;
                 default:
                     throw new NotImplementedException();

@@ -70,14 +70,14 @@ namespace GlassHopper.Components
                     case UnitsComponent.UnitsSystems.Metric:
                         externalValue = UnitsConvert.Convert(
                             externalValue,
-                            UnitsConvert.PressureUnits.Kilopascal,
-                            UnitsConvert.PressureUnits.NewtonsPerSquareMillimeter);
+                            UnitsConvert.PressureUnits.kPa,
+                            UnitsConvert.PressureUnits.MPa);
                         break;
                     case UnitsComponent.UnitsSystems.Imperial:
                         externalValue = UnitsConvert.Convert(
                             externalValue,
-                            UnitsConvert.PressureUnits.Psf,
-                            UnitsConvert.PressureUnits.NewtonsPerSquareMillimeter);
+                            UnitsConvert.PressureUnits.psf,
+                            UnitsConvert.PressureUnits.MPa);
                         break;
                     default:
                         throw new NotImplementedException();
@@ -92,14 +92,14 @@ namespace GlassHopper.Components
                     case UnitsComponent.UnitsSystems.Metric:
                         internalValue = UnitsConvert.Convert(
                             internalValue,
-                            UnitsConvert.PressureUnits.Kilopascal,
-                            UnitsConvert.PressureUnits.NewtonsPerSquareMillimeter);
+                            UnitsConvert.PressureUnits.kPa,
+                            UnitsConvert.PressureUnits.MPa);
                         break;
                     case UnitsComponent.UnitsSystems.Imperial:
                         internalValue = UnitsConvert.Convert(
                             internalValue,
-                            UnitsConvert.PressureUnits.Psf,
-                            UnitsConvert.PressureUnits.NewtonsPerSquareMillimeter);
+                            UnitsConvert.PressureUnits.psf,
+                            UnitsConvert.PressureUnits.MPa);
                         break;
                     default:
                         throw new NotImplementedException();

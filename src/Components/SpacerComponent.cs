@@ -30,7 +30,7 @@ namespace GlassHopper.Components
 
             if (DA.GetData(0, ref width))
             {
-                width = UnitsConvert.Convert(width, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.Millimeter);
+                width = UnitsConvert.Convert(width, UnitsComponent.CurrentDocumentLength(), UnitsConvert.LengthUnits.mm);
             }
 
             if (DA.GetData(1, ref E))

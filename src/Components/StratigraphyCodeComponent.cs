@@ -63,7 +63,7 @@ namespace GlassHopper.Components
                     case (UnitsComponent.UnitsSystems.Metric):
                         break;
                     case (UnitsComponent.UnitsSystems.Imperial):
-                        _interLayerThickness = UnitsConvert.Convert(_interLayerThickness, UnitsConvert.LengthUnits.Inch, UnitsConvert.LengthUnits.Millimeter);
+                        _interLayerThickness = UnitsConvert.Convert(_interLayerThickness, UnitsConvert.LengthUnits.inch, UnitsConvert.LengthUnits.mm);
                         break;
                 }
             }

@@ -72,7 +72,7 @@ namespace GlassHopper.Components
             {
                 height += glass.GetLayerFromInside(i).Thickness;
             }
-            height = UnitsConvert.Convert(height, UnitsConvert.LengthUnits.Millimeter, UnitsComponent.CurrentDocumentLength());
+            height = UnitsConvert.Convert(height, UnitsConvert.LengthUnits.mm, UnitsComponent.CurrentDocumentLength());
 
             // Inner position of outer mesh
             if (position == 1)
@@ -89,7 +89,7 @@ namespace GlassHopper.Components
                 var l = glass.GetLayerFromInside(i);
                 if (l.IsAirChamber)
                 {
-                    _glassAcc += UnitsConvert.Convert(l.Thickness, UnitsConvert.LengthUnits.Millimeter, UnitsComponent.CurrentDocumentLength());
+                    _glassAcc += UnitsConvert.Convert(l.Thickness, UnitsConvert.LengthUnits.mm, UnitsComponent.CurrentDocumentLength());
                 }
                 else
                 {
@@ -99,7 +99,7 @@ namespace GlassHopper.Components
                         pane = srfMesh.DuplicateMesh();
                     else
                         pane = srfMesh.Offset(_glassAcc);
-                    double _width = UnitsConvert.Convert(l.Thickness, UnitsConvert.LengthUnits.Millimeter, UnitsComponent.CurrentDocumentLength());
+                    double _width = UnitsConvert.Convert(l.Thickness, UnitsConvert.LengthUnits.mm, UnitsComponent.CurrentDocumentLength());
                     var cut = pane.Offset(_width, true);
                     cut.Weld(System.Math.PI / 4);
                     finalMesh.Append(cut);

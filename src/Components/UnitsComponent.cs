@@ -199,7 +199,7 @@ namespace GlassHopper.Components
                 case UnitsKinds.ForceOverLength:
                     if (system == UnitsSystems.Metric) return value;
                     else if (system == UnitsSystems.Imperial) return UnitsConvert.Convert(value,
-                        UnitsConvert.ForceOverLengthUnits.lbmm, UnitsConvert.ForceOverLengthUnits.NMM, 1);
+                        UnitsConvert.ForceOverLengthUnits.lbmm, UnitsConvert.ForceOverLengthUnits.N_o_mm, 1);
                     break;
                 case UnitsKinds.Displacement:
                     if (system == UnitsSystems.Metric) return value;
